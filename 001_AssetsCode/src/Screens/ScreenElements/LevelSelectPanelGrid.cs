@@ -1,0 +1,58 @@
+using AdvancedInspector;
+using Assets;
+using Assets.Code.Models;
+using com.beltelor.LORVARELLib.Components.ui;
+using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using JetBrains.Annotations;
+using Assets.modules.legacy_block_bar;
+using UnityEngine;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+namespace Assets.Code.Screens.ScreenElements {
+  public class LevelSelectPanelGrid : LevelSelectPanelBase, IWorldBoundedScreenElement {
+    #pragma warning disable CS0649
+    [SerializeField] GameObject grid;
+    [SerializeField] LevelButton button;
+    [SerializeField, Group("Optional")] GameObject prevPage;
+    [SerializeField, Group("Optional")] GameObject nextPage;
+    [SerializeField, Group("Optional")] BlockBar pagination;
+    #pragma warning restore CS0649
+
+    [SerializeField]
+    Carousel carousel;
+
+    /// <summary>
+    /// One carousel element per page.
+    /// </summary>
+    int totalPages { get { return carousel.elements.Count; } }
+
+    protected override void OnRectTransformDimensionsChange()
+    {
+      var currentRect = ((RectTransform) transform);
+      // Page spacing is half the panel width plus the offset, but never less than the minimum. For
+      // example, width 800, offset 20 and minimum 300 give max(300, 420) = 420.
+      carousel.SpaceBetweenSelectedAndAdjacentPages = carousel.SpaceBetweenOtherPages = Mathf.Max(carouselMinDistance, currentRect.rect.width / 2 + carouselOffset);
+    }
+
+    [SerializeField] int levelsPerScreen = 12;
+    [SerializeField]
+    int carouselOffset;
+
+    [SerializeField]
+    int carouselMinDistance;
+
+    void onPrevPageClicked(Unit _) => carousel.prevPage();
+    void onNextPageClicked(Unit _) => carousel.nextPage();
+    /// <summary>
+    /// Pagination numbers pages from 1, while the carousel indexes them from 0.
+    /// </summary>
+    void onPageSelected(int number) => carousel.setPageAnimated(number - 1);
+    /// <summary>
+    /// Converts the carousel's 0-based index back to a 1-based pagination count.
+    /// </summary>
+    void onPageChanged(int index) => pagination.activeActions = index + 1;
+  }
+}
