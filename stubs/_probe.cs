@@ -1,0 +1,1 @@
+namespace UnityEngine { public partial class Object { } }
