@@ -1,9 +1,5 @@
 using Assets.Code.Ads.GreedyGame;
-using Assets.Code.Ads.GreedyGame.components;
 using Assets.Code.Configuration;
-using Assets.Code.Hats;
-using Assets.Code.PowerUps;
-using Assets.Code.Progress;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.AdNetworks.cfg;
 using com.beltelor.LORVARELGame.Analytics;

@@ -1,6 +1,4 @@
 using Assets.Code.Cars;
-using Assets.Code.Components;
-using Assets.Code.Ctags;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Dialog;
 using Assets.Code.Screens.enums;

@@ -166,13 +166,12 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       foreach (var t in timing) t.closeScope();
 
       // Starting value chosen so the first interstitial becomes allowed exactly at
-      // firstInterstitialDelay seconds: with cooldown 30 and delay 60, lastInterstitial is -90 and
-      // the first allowed time is -90 + 30 = -60... plus the cooldown check gives now >=
-      // lastInterstitial + cooldown, i.e. now >= -60, so delay only shifts the baseline by its own
-      // amount. Without interstitial config it is int.MinValue, and the cooldown is 0.
+      // firstInterstitialDelay seconds: with cooldown 30 and delay 60, lastInterstitial is 30 and
+      // the cooldown check now >= lastInterstitial + cooldown first passes at now >= 60.
+      // Without interstitial config it is int.MinValue, and the cooldown is 0.
       lastInterstitial = 
         config.interstitials.map(a => 
-          0 - a.cooldownBetweenInterstitials - a.firstInterstitialDelay
+          a.firstInterstitialDelay - a.cooldownBetweenInterstitials
         ).getOrElse(() => int.MinValue);
 
       cooldownBetweenInterstitials = config.interstitials

@@ -68,7 +68,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
           return createData(new FactoryData(b, javaListener, ogury));
         },
-        interstitials: data => {
+        createInterstitial: data => {
           var ogury = data.ogury;
           var javaListener = data.javaListener;
           var events = new SingleSubscriberAdEventListeners();

@@ -14,7 +14,7 @@ using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using static com.beltelor.LORVARELLib.Android.Droid;
 using static com.beltelor.LORVARELLib.Functional.F;
-using static LORVARELGame;
+using static com.beltelor.LORVARELGame.LORVARELGame;
 
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
@@ -204,7 +204,7 @@ internal class SmaatoAdNet : AdNetworkProviderHelpers {
             i.show();
           }),
           cacheResult: cacheResult,
-          checkIfHasAdNow: some(new CheckIfHasAdNow(() => interstitial.value.exists(i => i.isInterstitialReady)))
+          isReady: some(new CheckIfHasAdNow(() => interstitial.value.exists(i => i.isInterstitialReady)))
         );
       },
       createRewarded: null,

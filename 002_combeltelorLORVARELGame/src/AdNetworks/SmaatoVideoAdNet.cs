@@ -8,7 +8,7 @@ using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using static com.beltelor.LORVARELLib.Functional.F;
-using static LORVARELGame;
+using static com.beltelor.LORVARELGame.LORVARELGame;
 
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
@@ -68,7 +68,7 @@ internal class SmaatoVideoAdNet : AdNetworkProviderHelpers {
           loadUncached: () => video.onComplete(v => v.load()),
           showUncached: report => video.onComplete(v => v.show()),
           cacheResult: cacheResult,
-          checkIfHasAdNow: none<CheckIfHasAdNow>()
+          isReady: none<CheckIfHasAdNow>()
         );
       },
       createRewarded: null,

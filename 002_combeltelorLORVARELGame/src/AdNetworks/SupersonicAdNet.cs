@@ -88,7 +88,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           };
           return createData(new SupersonicFactoryData(cfg));
         },
-        interstitial: data => {
+        createInterstitial: data => {
           // Ready and load-failed events are global, so every load result reaches this subject
           // regardless of who started the load.
           var cacheResult = new Subject<CacheResult>();
@@ -107,7 +107,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             IronSource.Agent.showInterstitial();
           }, cacheResult, isReady: F.some<CheckIfHasAdNow>(() => IronSource.Agent.isInterstitialReady()));
         },
-        rewarded: data => {
+        createRewarded: data => {
           // Each show attaches its own handlers and detaches them when the future completes, so
           // one view cannot settle a later one.
           Fn<Future<bool>> showFn = () => Future<bool>.async((p, f) => {

@@ -67,12 +67,12 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           };
           return createData(cfg);
         },
-        interstitial: cfg => interstitialFns(NETWORK, () => { }, report =>
+        createInterstitial: cfg => interstitialFns(NETWORK, () => { }, report =>
           Advertisement.Show(cfg.zoneId, interstitialShowOptions),
           initStateChecker(() => Advertisement.GetPlacementState(cfg.zoneId), "interstitial"), 
           isReady: F.some<CheckIfHasAdNow>(() => Advertisement.IsReady(cfg.zoneId))
         ),
-        rewarded: cfg => rewardedFns(NETWORK, () => { }, () => Future<bool>.async(p => {
+        createRewarded: cfg => rewardedFns(NETWORK, () => { }, () => Future<bool>.async(p => {
           Advertisement.Show(cfg.incZoneId, new ShowOptions {
             resultCallback = result => {
               log(NETWORK, "Incentivized result", result);

@@ -81,7 +81,7 @@ namespace Assets.Code.Screens.PlayUI {
         _home = new PlayUIButton(backing,
           new[] { pausePanel.home.gameObject },
           new[] { InputController.playerActions.b },
-          None._,
+          null,
           () => _pauseState.value == PauseState.PAUSED
         );
 
@@ -92,7 +92,7 @@ namespace Assets.Code.Screens.PlayUI {
             InputController.playerActions.a,
             InputController.playerActions.upKey
           },
-          None._, None._
+          null, null
         );
         var breakButton = new PlayUIButton(backing,
           new[] { backing.leftButton.gameObject, backing.leftButton2.gameObject },
@@ -101,7 +101,7 @@ namespace Assets.Code.Screens.PlayUI {
             InputController.playerActions.b,
             InputController.playerActions.downKey
           },
-          None._, None._
+          null, null
         );
 
         // Despite its name, this tracks the accelerate (right) buttons. It is true from a press
@@ -313,12 +313,12 @@ namespace Assets.Code.Screens.PlayUI {
         // Each button only responds while pauseState returns true.
         var leftButton = new PlayUI.PlayUIButton(coroutineBehaviour, new[] {backing.leftButton.gameObject},  
           leftActions, 
-          None._,
+          null,
           pauseState
         );
         var rightButton = new PlayUI.PlayUIButton(coroutineBehaviour, new[] {backing.rightButton.gameObject},  
           rightActions, 
-          None._,
+          null,
           pauseState
         );
         var leftButtonPressed = leftButton.onDown

@@ -3,7 +3,6 @@ using Assets.Code.Screens.Forwarded;
 using Assets.Code.Sounds;
 using Assets.modules.legacy_block_bar;
 using com.beltelor.LORVARELGame.Components.Controller;
-using com.beltelor.LORVARELGame.Scene;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;

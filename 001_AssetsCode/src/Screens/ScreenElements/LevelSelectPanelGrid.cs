@@ -53,6 +53,6 @@ namespace Assets.Code.Screens.ScreenElements {
     /// <summary>
     /// Converts the carousel's 0-based index back to a 1-based pagination count.
     /// </summary>
-    void onPageChanged(int index) => pagination.activeActions = index + 1;
+    void onPageChanged(int index) => pagination.activeActions = (uint)(index + 1);
   }
 }

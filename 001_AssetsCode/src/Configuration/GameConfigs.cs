@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Text.Json;
+using com.beltelor.LORVARELGame.Configuration;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Functional;
+
+namespace Assets.Code.Configuration {
+  /// <summary>The parsed "game" config as handed to screens.</summary>
+  public interface IGameSpecificConfig : IImmediateConfig { }
+
+  /// <summary>The "game-common" immediate config.</summary>
+  public partial class GameConfigCommon {
+    public static readonly CfgSubVer subversion = new CfgSubVer(1);
+
+    public partial class Analytics {
+      public readonly Option<string> experimentName;
+      public Analytics(Option<string> experimentName) { this.experimentName = experimentName; }
+    }
+
+    public partial class InitCfg {
+      /// <summary>0: LORVARELConfig is initialised while loading; N: at the N-th level load.</summary>
+      public readonly int initLORVARELConfigAtNthLevelLoad;
+      public InitCfg(int initLORVARELConfigAtNthLevelLoad) { this.initLORVARELConfigAtNthLevelLoad = initLORVARELConfigAtNthLevelLoad; }
+    }
+
+    public readonly int targetFPS;
+    public readonly Analytics analytics;
+    public readonly InitCfg init;
+
+    public GameConfigCommon(int targetFPS, Analytics analytics, InitCfg init) {
+      this.targetFPS = targetFPS; this.analytics = analytics; this.init = init;
+    }
+
+    public static readonly Config.Parser<GameConfigCommon> parser = CfgJson.parser(o => {
+      var d = DefaultGameConfigs.common;
+      return new GameConfigCommon(
+        o.@int("targetFPS", d.targetFPS),
+        new Analytics(o.get("analytics").flatMap(a => a.get("experimentName")).map(e => e.GetString())),
+        new InitCfg(o.get("init").fold(d.init.initLORVARELConfigAtNthLevelLoad,
+          i => i.@int("initLORVARELConfigAtNthLevelLoad", d.init.initLORVARELConfigAtNthLevelLoad)))
+      );
+    });
+
+    public override string ToString() =>
+      $"{nameof(GameConfigCommon)}(targetFPS={targetFPS}, experimentName={analytics.experimentName}, " +
+      $"initLORVARELConfigAtNthLevelLoad={init.initLORVARELConfigAtNthLevelLoad})";
+  }
+
+  /// <summary>The "game" config of the car-winning games.</summary>
+  public partial class FKRsGameConfig : IGameSpecificConfig {
+    public static readonly CfgSubVer subversion = new CfgSubVer(1);
+
+    /// <summary>The chance (0..1) to win a car when a level is finished.</summary>
+    public readonly float baseCarWinningChance;
+    /// <summary>Finish counts after which a car win is guaranteed.</summary>
+    public readonly ImmutableArray<uint> guaranteedCarWinningAfter;
+
+    public FKRsGameConfig(float baseCarWinningChance, ImmutableArray<uint> guaranteedCarWinningAfter) {
+      this.baseCarWinningChance = baseCarWinningChance;
+      this.guaranteedCarWinningAfter = guaranteedCarWinningAfter;
+    }
+
+    public static readonly Config.Parser<FKRsGameConfig> parser = CfgJson.parser(o => {
+      var d = DefaultGameConfigs.fkrs(F.none<float>(), F.none<ImmutableArray<uint>>());
+      return new FKRsGameConfig(
+        o.get("baseCarWinningChance").fold(d.baseCarWinningChance, v => v.GetSingle()),
+        o.get("guaranteedCarWinningAfter").fold(
+          d.guaranteedCarWinningAfter, v => v.EnumerateArray().Select(e => e.GetUInt32()).ToImmutableArray()
+        )
+      );
+    });
+
+    public override string ToString() =>
+      $"{nameof(FKRsGameConfig)}(baseCarWinningChance={baseCarWinningChance}, " +
+      $"guaranteedCarWinningAfter=[{string.Join(",", guaranteedCarWinningAfter)}])";
+  }
+
+  /// <summary>The "game" config of the motorbike game.</summary>
+  public partial class AdvancedMotoGameConfig : IGameSpecificConfig {
+    public static readonly CfgSubVer subversion = new CfgSubVer(1);
+    public static readonly Config.Parser<AdvancedMotoGameConfig> parser = CfgJson.parser(_ => new AdvancedMotoGameConfig());
+  }
+
+  /// <summary>Ponies has no remote "game" config; this constant one stands for it.</summary>
+  public partial class PonyGameConfig : IGameSpecificConfig {
+    public static readonly PonyGameConfig instance = new PonyGameConfig();
+  }
+
+  public static class DefaultGameConfigs {
+    public static readonly GameConfigCommon common = new GameConfigCommon(
+      60, new GameConfigCommon.Analytics(F.none<string>()), new GameConfigCommon.InitCfg(0)
+    );
+
+    public static readonly AdvancedMotoGameConfig advanced = new AdvancedMotoGameConfig();
+
+    /// <summary>The game data may override the base chance and the guaranteed finish counts.</summary>
+    public static FKRsGameConfig fkrs(
+      Option<float> baseCarWinningChance, Option<ImmutableArray<uint>> guaranteedCarWinningAfter
+    ) => new FKRsGameConfig(
+      baseCarWinningChance.getOrElse(0.1f), guaranteedCarWinningAfter.getOrElse(ImmutableArray.Create(3u, 10u))
+    );
+  }
+
+  /// <summary>JSON reading for the game configs: a missing key gives its default, a wrong value fails the parse.</summary>
+  static class CfgJson {
+    public static Config.Parser<A> parser<A>(Fn<JsonElement, A> read) => json => {
+      if (json.ValueKind != JsonValueKind.Object) return Either<string, A>.Left($"Expected an object, got {json.ValueKind}");
+      try { return new Either<string, A>(read(json)); }
+      catch (Exception e) when (e is InvalidOperationException || e is FormatException) {
+        return Either<string, A>.Left(e.Message);
+      }
+    };
+
+    public static Option<JsonElement> get(this JsonElement o, string key) =>
+      o.ValueKind == JsonValueKind.Object && o.TryGetProperty(key, out var v) && v.ValueKind != JsonValueKind.Null
+        ? F.some(v) : F.none<JsonElement>();
+
+    public static int @int(this JsonElement o, string key, int orElse) => o.get(key).fold(orElse, v => v.GetInt32());
+  }
+}

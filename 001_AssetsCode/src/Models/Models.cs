@@ -1,0 +1,87 @@
+using System;
+using com.beltelor.LORVARELGame.tlpiab;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using Assets.Code.Screens.LevelFinish;
+
+namespace Assets.Code.Models {
+  public partial class WorldModel {
+    public readonly WorldBinding binding;
+    /// <summary>Total stars collected in the world.</summary>
+    public readonly IRxVal<int> totalStars;
+    /// <summary>Number of completed levels.</summary>
+    public readonly IRxVal<int> levelsCompleted;
+    /// <summary>The store item that unlocks this world.</summary>
+    public readonly IAPState purchaseInfo;
+
+    public WorldModel(WorldBinding binding, IRxVal<int> totalStars, IRxVal<int> levelsCompleted, IAPState purchaseInfo) {
+      this.binding = binding;
+      this.totalStars = totalStars;
+      this.levelsCompleted = levelsCompleted;
+      this.purchaseInfo = purchaseInfo;
+    }
+  }
+
+  /// <summary>Fuel of the advanced game: one unit comes back every refillEvery up to maxFuel.</summary>
+  public partial class AdvancedGameModel {
+    public readonly int maxFuel;
+    readonly TimeSpan refillEvery;
+    readonly IRxRef<uint> _currentFuel;
+    DateTime refillFrom;
+    public IRxVal<uint> currentFuel { get { refill(); return _currentFuel; } }
+
+    public AdvancedGameModel(int maxFuel, TimeSpan refillEvery) {
+      this.maxFuel = maxFuel;
+      this.refillEvery = refillEvery;
+      _currentFuel = RxRef.a((uint) maxFuel);
+      refillFrom = DateTime.Now;
+    }
+
+    void refill() {
+      var now = DateTime.Now;
+      if (_currentFuel.value >= maxFuel) { refillFrom = now; return; }
+      while (_currentFuel.value < maxFuel && now - refillFrom >= refillEvery) {
+        _currentFuel.value++;
+        refillFrom += refillEvery;
+      }
+    }
+
+    /// <summary>Time until the next fuel unit; zero when full.</summary>
+    public TimeSpan timeTillRefill() {
+      refill();
+      return _currentFuel.value >= maxFuel ? TimeSpan.Zero : refillFrom + refillEvery - DateTime.Now;
+    }
+  }
+
+  public partial class GameCoinsModel { }
+  public partial class CarsSkinModel { }
+  public partial class AdvancedLevelResult { }
+
+  /// <summary>A level of a world, 0-based.</summary>
+  public struct LevelId : IEquatable<LevelId> {
+    public readonly int index;
+    public LevelId(int index) { this.index = index; }
+    public bool Equals(LevelId o) => index == o.index;
+    public override bool Equals(object o) => o is LevelId l && Equals(l);
+    public override int GetHashCode() => index;
+    public override string ToString() => $"Level#{index}";
+  }
+
+  /// <summary>A level as players count it, 1-based.</summary>
+  public struct LevelNumber {
+    public readonly int number;
+    public LevelNumber(int number) { this.number = number; }
+    public override string ToString() => number.ToString();
+  }
+
+  public partial class LevelCompletedData {
+    public readonly bool won;
+    /// <summary>The race place; None when the level has no ranking.</summary>
+    public readonly Option<FinishPlace> finishPlaceOpt;
+
+    public LevelCompletedData(bool won, Option<FinishPlace> finishPlaceOpt) {
+      this.won = won;
+      this.finishPlaceOpt = finishPlaceOpt;
+    }
+  }
+}

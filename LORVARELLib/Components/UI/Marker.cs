@@ -1,0 +1,4 @@
+namespace com.beltelor.LORVARELLib.Components.UI {
+  // Imported by game files; holds no public members yet.
+  static class NamespaceMarker { }
+}

@@ -1,0 +1,50 @@
+// Stands in for the AdBuddiz SDK: ads cached a frame after CacheAds/Fetch; ShowAd shows and hides, the rewarded video completes, a frame later.
+public partial class AdBuddizBinding {
+  public enum ABLogLevel { Info, Error, Silent }
+  static volatile bool adReady;
+
+  public static void SetLogLevel(ABLogLevel level) { }
+  public static void SetAndroidPublisherKey(string key) { }
+  public static void SetIOSPublisherKey(string key) { }
+  public static void SetTestModeActive() { }
+  public static void CacheAds() => UnityEngine.EngineHost.runNextFrame(() => { adReady = true; AdBuddizManager.cached(); });
+  public static bool IsReadyToShowAd() => adReady;
+  public static void ShowAd() => UnityEngine.EngineHost.runNextFrame(() => { adReady = false; AdBuddizManager.shown(); });
+
+  public partial class RewardedVideo {
+    static volatile bool ready;
+    public static void Fetch() => UnityEngine.EngineHost.runNextFrame(() => { ready = true; AdBuddizRewardedVideoManager.fetched(); });
+    public static bool IsReadyToShow() => ready;
+    public static void Show() => UnityEngine.EngineHost.runNextFrame(() => { ready = false; AdBuddizRewardedVideoManager.completed(); });
+  }
+}
+
+public partial class AdBuddizManager {
+  public delegate void DidCacheAd();
+  public delegate void DidClick();
+  public delegate void DidFailToShowAd(string adBuddizError);
+  public delegate void DidHideAd();
+  public delegate void DidShowAd();
+  public static event DidCacheAd didCacheAd;
+  public static event DidClick didClick;
+  public static event DidFailToShowAd didFailToShowAd;
+  public static event DidHideAd didHideAd;
+  public static event DidShowAd didShowAd;
+
+  internal static void cached() => didCacheAd?.Invoke();
+  internal static void shown() { didShowAd?.Invoke(); didHideAd?.Invoke(); }
+}
+
+public partial class AdBuddizRewardedVideoManager {
+  public delegate void DidFetch();
+  public delegate void DidFail(string adBuddizError);
+  public delegate void DidComplete();
+  public delegate void DidNotComplete();
+  public static event DidFetch didFetch;
+  public static event DidFail didFail;
+  public static event DidComplete didComplete;
+  public static event DidNotComplete didNotComplete;
+
+  internal static void fetched() => didFetch?.Invoke();
+  internal static void completed() => didComplete?.Invoke();
+}

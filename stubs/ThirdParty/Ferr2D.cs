@@ -1,0 +1,13 @@
+// Stand-in for the Ferr2D Terrain asset (Ferr2DT_PathTerrain, Ferr2D_Path); nothing is meshed.
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class Ferr2DT_PathTerrain : MonoBehaviour {
+  public float fillY;
+  public Ferr2D_Path Path => GetComponent<Ferr2D_Path>() ?? gameObject.AddComponent<Ferr2D_Path>();
+  public void Build(bool aFullBuild) { }
+}
+
+public partial class Ferr2D_Path : MonoBehaviour {
+  public List<Vector2> pathVerts = new List<Vector2>();
+}

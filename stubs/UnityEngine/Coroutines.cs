@@ -1,0 +1,89 @@
+// Stand-in for Unity's coroutine and async-operation types (not the real engine).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+  public partial class YieldInstruction { }
+
+  // Steps once per frame: null = next frame, a yielded IEnumerator runs nested, YieldInstructions wait.
+  public sealed partial class Coroutine : YieldInstruction {
+    internal readonly MonoBehaviour owner;
+    internal readonly IEnumerator root;
+    internal bool done;
+    readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+    object wait;
+    float until;
+
+    internal Coroutine(MonoBehaviour owner, IEnumerator root) { this.owner = owner; this.root = root; stack.Push(root); }
+
+    internal bool waiting {
+      get {
+        if (!owner || !owner.gameObject.activeInHierarchy) { done = true; return true; }
+        switch (wait) {
+          case WaitForSeconds _: return Time.time < until;
+          case AsyncOperation op: return !op.isDone;
+          case Coroutine c: return !c.done;
+          default: return false;
+        }
+      }
+    }
+
+    internal void run() {
+      wait = null;
+      while (!done && stack.Count > 0) {
+        var e = stack.Peek();
+        bool more;
+        try { more = e.MoveNext(); } catch (Exception ex) { Debug.LogException(ex); done = true; return; }
+        if (!more) { stack.Pop(); continue; }
+        var y = e.Current;
+        if (y is IEnumerator n) { stack.Push(n); continue; }
+        wait = y;
+        if (y is WaitForSeconds w) until = Time.time + w.seconds;
+        return;
+      }
+      done = true;
+    }
+  }
+
+  public partial class AsyncOperation : YieldInstruction {
+    Action<AsyncOperation> _completed;
+    public bool isDone { get; internal set; }
+    public float progress { get; internal set; }
+    public event Action<AsyncOperation> completed {
+      add { if (isDone) value(this); else _completed += value; }
+      remove { _completed -= value; }
+    }
+    internal void finish() { progress = 1; isDone = true; var c = _completed; _completed = null; c?.Invoke(this); }
+  }
+
+  public partial class ResourceRequest : AsyncOperation {
+    public Object asset { get; internal set; }
+  }
+
+  public sealed partial class WaitForSeconds : YieldInstruction {
+    internal readonly float seconds;
+    public WaitForSeconds(float seconds) { this.seconds = seconds; }
+  }
+
+  public abstract partial class CustomYieldInstruction : IEnumerator {
+    public abstract bool keepWaiting { get; }
+    public object Current => null;
+    public bool MoveNext() => keepWaiting;
+    public virtual void Reset() { }
+  }
+
+  public partial class WaitForSecondsRealtime : CustomYieldInstruction {
+    float until = -1;
+    public float waitTime { get; set; }
+    public WaitForSecondsRealtime(float time) { waitTime = time; }
+    public override bool keepWaiting {
+      get {
+        if (until < 0) until = Time.realtimeSinceStartup + waitTime;
+        if (Time.realtimeSinceStartup < until) return true;
+        until = -1;
+        return false;
+      }
+    }
+  }
+}
