@@ -1,4 +1,6 @@
 using Assets.Code.GameType;
+using Assets.Code.Screens;
+using Assets.Code.Screens.Dialog;
 using Code.Utils;
 using UnityEngine;
 
@@ -12,6 +14,10 @@ namespace Assets.Code {
     public DataForGameType gameData;
     public Canvas canvas;
     public Camera canvasCamera;
+    // Screen bindings: a screen joins with a field here and one line in InitializationController.init.
+    public LoadingCoverBinding loadingCover;
+    public ModalDialog shortInfoDialog;
+    public StartScreenBinding startScreen;
   }
 
   /// <summary>The rate-us dialog; hidden until asked for.</summary>

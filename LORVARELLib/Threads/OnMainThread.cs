@@ -6,7 +6,8 @@ namespace com.beltelor.LORVARELLib.Threads {
     // Touching the loop here makes sure it exists; the first use is expected on the main thread.
     static OnMainThread() { var _ = MainLoop.instance; }
 
-    public static bool isMainThread => Thread.CurrentThread == MainLoop.mainThread;
+    // Reading the loop first re-creates it (on this thread) when the world it lived in is gone.
+    public static bool isMainThread { get { var _ = MainLoop.instance; return Thread.CurrentThread == MainLoop.mainThread; } }
 
     /// <summary>
     /// Runs a at once when called on the main thread, otherwise queues it for the next frame; with

@@ -5,7 +5,9 @@ using UnityEngine;
 public partial class Ferr2DT_PathTerrain : MonoBehaviour {
   public float fillY;
   public Ferr2D_Path Path => GetComponent<Ferr2D_Path>() ?? gameObject.AddComponent<Ferr2D_Path>();
-  public void Build(bool aFullBuild) { }
+  public List<Vector2> builtVerts;
+  public float builtFillY;
+  public void Build(bool aFullBuild) { builtVerts = new List<Vector2>(Path.pathVerts); builtFillY = fillY; }
 }
 
 public partial class Ferr2D_Path : MonoBehaviour {

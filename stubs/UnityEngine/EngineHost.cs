@@ -109,6 +109,7 @@ namespace UnityEngine {
       Input.reset();
       Application.openedURLs.Clear();
       DOTween.reset();
+      Resources.unloadAll();
       PlayerPrefs.load();
       frameDelta = 1 / 60f;
       mainThreadId = Environment.CurrentManagedThreadId;

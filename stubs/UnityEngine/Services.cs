@@ -117,6 +117,8 @@ namespace UnityEngine {
       return r;
     }
     public static void UnloadAsset(Object assetToUnload) { }
+    // A new world loads its assets afresh (the old ones may point at destroyed objects).
+    internal static void unloadAll() => loaded.Clear();
   }
 
   // Kept in the JSON file named by env var UNITY_PLAYERPREFS (memory only when unset); written on every change.

@@ -73,9 +73,8 @@ namespace com.beltelor.LORVARELGame.FallbackAds {
         this.backing = backing;
         this.analytics = analytics;
 
-        // Reads the controller object, not the canvas, so this follows whatever active state the
-        // instance was created with.
-        isDisplaying = backing.gameObject.activeSelf;
+        // Reads the canvas, which Awake has hidden, so a new controller is not displaying.
+        isDisplaying = backing.interstitialCanvas.gameObject.activeSelf;
 
         var animations = new[] {
           new StartToEndAnimation(fadeInInterstitial, fadeOutInterstitial),

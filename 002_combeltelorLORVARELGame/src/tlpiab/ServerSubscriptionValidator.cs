@@ -11,8 +11,9 @@ using DateTime = System.DateTime;
 namespace com.beltelor.LORVARELGame.tlpiab {
   static class ServerSubscriptionValidator {
     public const string LORVAREL_SUBSCRIPTIONS_SERVER = "https://subscriptions.example/";
-    public const string CHECK_URL = LORVAREL_SUBSCRIPTIONS_SERVER + "check";
-    public const string CHECK_WITH_TOKEN_URL = LORVAREL_SUBSCRIPTIONS_SERVER + "checkWithToken";
+    static string server => Configuration.LORVARELSettings.env(nameof(LORVAREL_SUBSCRIPTIONS_SERVER)).getOrElse(LORVAREL_SUBSCRIPTIONS_SERVER);
+    public static string CHECK_URL => server + "check";
+    public static string CHECK_WITH_TOKEN_URL => server + "checkWithToken";
 
     /// Returns None if no subscription was found.
     public static Future<Either<string, Option<DateTime>>> validateSubscription(

@@ -3,12 +3,19 @@ using System.Collections;
 using Assets.Code;
 using Assets.Code.Ads.GreedyGame;
 using Assets.Code.Configuration;
+using Assets.Code.Init;
 using Assets.Code.Screens;
+using Assets.Code.Screens.enums;
+using Assets.Code.Screens.Events;
+using Assets.Code.Screens.Factories;
+using com.beltelor.LORVARELGame.AdNetworks;
+using com.beltelor.LORVARELGame.AdNetworks.cfg;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Components.MouseCursor;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELGame.Init;
+using com.beltelor.LORVARELGame.Init.Tasks;
 using com.beltelor.LORVARELGame.sweet_pricing;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
@@ -34,9 +41,35 @@ namespace Code.Init {
     ) {
       stageReporting.start(InitStageName.InitGame);
       yield return null;
-      screenDataP.complete(() => new CurrentScreenInfo("Main", F.none<string>()));
-      onInitializationFinishedP.complete(() => main.canvas.gameObject.SetActive(true));
+      // The ads are made from the LORVARELConfig once its subsystem is initialised (at load or at a later level load).
+      var lorvarelCfg = parseConfigsStage.lorvarelCfgSubsystem;
+      var adsSubsystem = new DelayedInitSubsystem<LORVARELAds>(p => {
+        lorvarelCfg.tryInit();
+        lorvarelCfg.future.onComplete(cfg => p.complete(LORVARELAds_.create(
+          cfg, analytics, new AdTargetingData(age, F.none<Gender>()), timing.some(), somethingEverPurchased: false
+        )));
+      });
+      var adsF = initAds(new AdsInitPartArgs(
+        new OfferwallButtonPositions(), adsSubsystem, analytics, parseConfigsStage.immediateConfigs.gameCommon, ggPromotion
+      ), lorvarelCfg, log);
+
+      var events = new Subject<ScreenEvent>();
+      var loading = new LoadingCoverBinding.Init(main.loadingCover);
+      var dialogFactory = new DialogFactory(main.shortInfoDialog, main.canvas.transform);
+      var screens = new ScreenController(events, ignoreBackPresses, analytics, log);
+      // Screens: a binding field on Main and one line here each.
+      screens.add(new StartScreenBinding.Init(main.startScreen, events));
+
+      screenDataP.complete(() => screens.screenInfo);
+      onInitializationFinishedP.complete(() => screens.open(ScreensEnum.Start));
       stageReporting.finish(InitStageName.InitGame);
+    }
+
+    /// <summary>The ads part: the ads subsystem starts when the LORVARELConfig one has finished.</summary>
+    static Future<LORVARELAds> initAds(AdsInitPartArgs args, IDelayedInitSubsystem<LORVARELConfig> lorvarelCfg, ILog log) {
+      args.subsystem.future.onComplete(ads => log.info($"Ads: {ads.GetType().Name}"));
+      lorvarelCfg.future.onComplete(_ => args.subsystem.tryInit());
+      return args.subsystem.future;
     }
   }
 }

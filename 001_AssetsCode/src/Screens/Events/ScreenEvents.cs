@@ -1,3 +1,6 @@
+using Assets.Code.Models;
+using com.beltelor.LORVARELLib.Functional;
+
 namespace Assets.Code.Screens.Events {
   /// <summary>Pushed by screens, consumed by ScreenController.</summary>
   public abstract class ScreenEvent {}
@@ -31,5 +34,28 @@ namespace Assets.Code.Screens.Events {
   public sealed class ScreenEventContinueClicked : ScreenEvent {
     public static readonly ScreenEventContinueClicked instance = new ScreenEventContinueClicked();
     ScreenEventContinueClicked() {}
+  }
+
+  /// <summary>Starts a level of a world (level select, restart, next level).</summary>
+  public sealed class ScreenEventPlayLevel : ScreenEvent {
+    public readonly WorldModel world;
+    public readonly LevelId level;
+    public ScreenEventPlayLevel(WorldModel world, LevelId level) { this.world = world; this.level = level; }
+  }
+
+  /// <summary>A level ended (won or lost); the level-finished screen takes over.</summary>
+  public sealed class ScreenEventLevelEnded : ScreenEvent {
+    public readonly WorldModel world;
+    public readonly LevelId level;
+    public readonly LevelCompletedData data;
+    public readonly Option<AdvancedLevelResult> advancedResult;
+    public readonly bool firstPlayExperience;
+    public ScreenEventLevelEnded(
+      WorldModel world, LevelId level, LevelCompletedData data, Option<AdvancedLevelResult> advancedResult,
+      bool firstPlayExperience
+    ) {
+      this.world = world; this.level = level; this.data = data; this.advancedResult = advancedResult;
+      this.firstPlayExperience = firstPlayExperience;
+    }
   }
 }
