@@ -1,7 +1,10 @@
 using System.IO;
 using System.Reflection;
 using Assets.Code;
+using Assets.Code.GameType;
 using Assets.Code.Init;
+using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.LevelFinish;
 using Code.Init;
 using com.beltelor.LORVARELGame.Android;
 using com.beltelor.LORVARELGame.FallbackAds;
@@ -13,9 +16,9 @@ using UnityEngine.UI;
 namespace Example {
   /// <summary>
   /// Unity's part: builds the loader and main scenes, steps frames and works the touch screen from text
-  /// lines: "click PATH", "type PATH TEXT", "frames N" (PATH is a GameObject path such as Loader/ageGate/confirm).
+  /// lines: "click PATH", "type PATH TEXT", "press PATH", "release PATH", "frames N", "back" (the device's back key; PATH is a GameObject path such as Loader/ageGate/confirm).
   /// </summary>
-  public class GameHost {
+  public partial class GameHost {
     /// <summary>Frames run after the start and after each click (one second).</summary>
     public const int SETTLE_FRAMES = 60;
     public const string MAIN_SCENE = "Main";
@@ -40,7 +43,35 @@ namespace Example {
       Resources.register(AndroidPermissionAskerExplanations.RESOURCE_PATH, ScriptableObject.CreateInstance<AndroidPermissionAskerExplanations>);
       FallbackAdsAssets.register();
       EngineHost.registerScene(SRScenes.Loader.name, buildLoader);
-      EngineHost.registerScene(MAIN_SCENE, () => EngineHost.create<Main>(MAIN_SCENE));
+      EngineHost.registerScene(MAIN_SCENE, () => {
+        var main = EngineHost.create<Main>(MAIN_SCENE);
+        // As in the game, the main scene's root outlives later scene loads (the mini-games load theirs in Single mode and come back).
+        UnityEngine.Object.DontDestroyOnLoad(main.gameObject);
+        setUpWorlds(main);
+        setUpMiniGames(main);
+        setUpLevelFinished(main);
+      });
+      registerMiniGameScenes();
+    }
+
+    /// <summary>Level-finished variant: RC (three trophies, cars to win) for OnlineFotos, whose game data is the FKR one; else NoCoins.</summary>
+    static void setUpLevelFinished(Main main) {
+      var rc = FKRsGeneratedBuildInfo.flavor == GameFlavor.OnlineFotos;
+      main.levelFinished = rc ? EngineHost.create<LevelFinishedScreenRC>("levelFinished") : EngineHost.create<LevelFinishedScreenNoCoins>("levelFinished");
+      main.levelFinished.transform.SetParent(main.transform);
+      // The win and loss buttons live in the win and loss panels.
+      object get(string name) => typeof(LevelFinishedScreenBase).GetField(name, FIELDS).GetValue(main.levelFinished);
+      foreach (var b in new[] { "restartOnWin", "homeOnWin", "next", "continueOnWin", "restartOnLose", "homeOnLose", "continueOnLose" })
+        ((Component) get(b)).transform.SetParent(((GameObject) get(b.EndsWith("Lose") ? "lostGO" : "wonGO")).transform);
+      var stars = new[] { new GameObject("star1"), new GameObject("star2"), new GameObject("star3") };
+      foreach (var s in stars) s.transform.SetParent(((GameObject) get("wonGO")).transform);
+      typeof(LevelFinishedScreen).GetField("stars", FIELDS).SetValue(main.levelFinished, stars);
+      if (!rc) return;
+      main.gameData = ScriptableObject.CreateInstance<DataForGameTypeFKR>();
+      typeof(LevelFinishedScreenWithCoins).GetField("cars", FIELDS).SetValue(main.levelFinished, new[] { "Buggy", "Truck", "Racer" });
+      var box = (WinningBoxRc) field(main.levelFinished, "winningBoxRc").GetValue(main.levelFinished);
+      box.denominator = 2;
+      box.trophies.byPlace = new[] { new Trophy { multiplier = 4 }, new Trophy { multiplier = 3 }, new Trophy { multiplier = 2 } };
     }
 
     static void buildLoader() {
@@ -74,12 +105,15 @@ namespace Example {
       var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
       if (words.Length == 0) return;
       if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out var n)) { EngineHost.step(n); return; }
+      if (line.Trim() == "back") { Input.setKey(KeyCode.Escape, true); EngineHost.step(SETTLE_FRAMES); Input.setKey(KeyCode.Escape, false); return; }
       var go = words.Length > 1 ? EngineHost.find(words[1]) : null;
       var input = go ? go.GetComponent<InputField>() : null;
       if (words.Length > 1 && !go) Console.WriteLine($"No GameObject at {words[1]}");
       else if (words[0] == "click" && words.Length == 2) { EngineHost.click(go); EngineHost.step(SETTLE_FRAMES); }
       else if (words[0] == "type" && input) input.text = words.Length > 2 ? words[2] : "";
-      else Console.WriteLine($"Unknown line: {line} (use: click PATH, type PATH TEXT, frames N)");
+      else if (words[0] == "press" && words.Length == 2) EngineHost.pointerDown(go);
+      else if (words[0] == "release" && words.Length == 2) EngineHost.pointerUp(go);
+      else Console.WriteLine($"Unknown line: {line} (use: click PATH, type PATH TEXT, press PATH, release PATH, frames N, back)");
     }
   }
 }

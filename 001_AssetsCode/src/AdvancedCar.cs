@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Assets.Code {
   /// <summary>The advanced motorbike: rear-wheel drive, tilt in the air and on the ground.</summary>
   public partial class AdvancedCar : BaseCarWithWheels {
-    [SerializeField] float motorTorque = 50f, brakeTorque = 30f;
+    [SerializeField] float motorTorque = 50f, brakeTorque = 30f, motorForce = 30f, brakeForce = 15f;
 
     readonly IRxRef<bool> _perfectRun = RxRef.a(true);
     readonly IRxRef<float> _tilt = RxRef.a(0f);
@@ -24,11 +24,13 @@ namespace Assets.Code {
     public override void updatePhysicsInner(DriveMode driveMode, float tilt, bool wheelsInAir) {
       _tilt.value = tilt;
       // Negative torque spins a wheel clockwise, which rolls it to the right (forward).
-      if (driveMode == DriveMode.AccelerateForward && body.velocity.magnitude < calculatedMaxSpeed)
+      if (driveMode == DriveMode.AccelerateForward && body.velocity.magnitude < calculatedMaxSpeed) {
         leftWheel.AddTorque(-motorTorque);
-      else if (driveMode == DriveMode.AccelerateBackward) {
+        push(motorForce);
+      } else if (driveMode == DriveMode.AccelerateBackward) {
         leftWheel.AddTorque(brakeTorque);
         rightWheel.AddTorque(brakeTorque);
+        push(-brakeForce);
       }
       handleTilt(tilt, tiltStrength, maxTiltSpeed, body, true, false);
     }

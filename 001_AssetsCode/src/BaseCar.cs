@@ -77,6 +77,9 @@ namespace Assets.Code {
 
     protected abstract void updatePhysicsInner(DriveMode driveMode, float tilt);
 
+    /// <summary>Pushes the body along its heading (with no physics engine, the wheels don't roll it).</summary>
+    protected void push(float force) => body.AddForce(body.transform.TransformDirection(Vector3.right) * force);
+
     /// <summary>
     /// Turns the tilt input (-1..1) into torque. With limitSpeed no torque is added once the body
     /// spins at maxTiltSpeed (degrees/s) in the tilt's direction; with scaleByMass the torque

@@ -237,6 +237,14 @@ namespace Assets.Code {
         _wheelPositionsLocked = locked;
       }
 
+      // Joins the handlers below to the wheel, head and body colliders' collision messages.
+      void Start() {
+        _leftWheelCollider.gameObject.EnsureComponent<CollisionForwarder>().onEnter += c => { onCollisionEnter(c); onWheelLeftCollision(c); };
+        _rightWheelCollider.gameObject.EnsureComponent<CollisionForwarder>().onEnter += c => { onCollisionEnter(c); onWheelRightCollision(c); };
+        body.gameObject.EnsureComponent<CollisionForwarder>().onEnter += onCollisionEnter;
+        if (bikerHead) bikerHead.gameObject.EnsureComponent<CollisionForwarder>().onEnter += onHeadCollision;
+      }
+
       void onCollisionEnter(Collision2D collision) => lastWheelCollision = 0;
 
       void onHeadCollision(Collision2D c) {

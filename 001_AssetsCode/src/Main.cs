@@ -18,6 +18,17 @@ namespace Assets.Code {
     public LoadingCoverBinding loadingCover;
     public ModalDialog shortInfoDialog;
     public StartScreenBinding startScreen;
+    /// <summary>The level-finished screen; its variant (NoCoins, RC) is scene data.</summary>
+    public Screens.Forwarded.LevelFinishedScreenBase levelFinished;
+    public Sounds.SoundInfoOption watchAdToGetMoreCoinsSound;
+    public PlayScreen play;
+    public MiniGames.MiniGamesScreen miniGames;
+    /// <summary>The game's cars (prefabs).</summary>
+    public Cars.CarBinding[] cars;
+    public WorldBinding[] worlds;
+    public WorldSelectBinding worldSelect;
+    public LevelSelectBinding levelSelect;
+    public Screens.Unlock.WorldUnlockScreen worldUnlock;
   }
 
   /// <summary>The rate-us dialog; hidden until asked for.</summary>

@@ -12,5 +12,7 @@ namespace com.beltelor.LORVARELLib.Collection {
   public static partial class NonEmpty {
     public static Option<NonEmpty<ImmutableArray<A>>> toNonEmpty<A>(this ImmutableArray<A> a) =>
       !a.IsDefaultOrEmpty ? new NonEmpty<ImmutableArray<A>>(a).some() : Option<NonEmpty<ImmutableArray<A>>>.None;
+    public static Option<NonEmpty<ImmutableList<A>>> toNonEmpty<A>(this ImmutableList<A> a) =>
+      a.Count > 0 ? new NonEmpty<ImmutableList<A>>(a).some() : Option<NonEmpty<ImmutableList<A>>>.None;
   }
 }

@@ -40,7 +40,7 @@ namespace UnityEngine {
         while (Time.fixedTime + Time.fixedDeltaTime <= Time.time) {
           Time.fixedTime += Time.fixedDeltaTime;
           Time.inFixed = true;
-          try { each("FixedUpdate"); } finally { Time.inFixed = false; }
+          try { each("FixedUpdate"); Rigidbody2D.simulate(); } finally { Time.inFixed = false; }
         }
         each("Update");
         foreach (var c in coroutines.ToArray()) if (!c.done && !c.waiting) c.run();
@@ -232,7 +232,7 @@ namespace UnityEngine {
     }
 
     static GameObject cloneObject(GameObject g, Dictionary<object, object> map, Transform parent) {
-      var n = new GameObject(g.name) { layer = g.layer, _active = false };
+      var n = new GameObject(g.name) { layer = g.layer, tag = g.tag, _active = false };
       n.transform.SetParent(parent, false);
       n.transform.copyFrom(g.transform);
       map[g] = n;

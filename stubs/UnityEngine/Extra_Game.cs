@@ -1,8 +1,18 @@
-// Stand-in additions for Unity members the game code uses (Rigidbody2D torque, one-shot volume, tags).
+// Stand-in additions for Unity members the game code uses (Rigidbody2D torque and motion, one-shot volume, tags).
+using System.Linq;
+
 namespace UnityEngine {
   public partial class Rigidbody2D {
     /// <summary>Changes the angular velocity (degrees/s) over one fixed step; inertia is taken as the mass.</summary>
     public void AddTorque(float torque) => angularVelocity += torque * Mathf.Rad2Deg * Time.fixedDeltaTime / mass;
+
+    /// <summary>After the scripts' FixedUpdate: each active body moves by its velocity and turns by its angular velocity (kept in [0, 360)).</summary>
+    internal static void simulate() {
+      foreach (var b in EngineHost.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<Rigidbody2D>().ToArray()) {
+        b.transform.position += (Vector3) (b.velocity * Time.fixedDeltaTime);
+        b.rotation = ((b.rotation + b.angularVelocity * Time.fixedDeltaTime) % 360 + 360) % 360;
+      }
+    }
   }
 
   public partial class AudioSource {

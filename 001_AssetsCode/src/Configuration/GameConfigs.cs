@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Text.Json;
+using Assets.Code.MiniGames;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Functional;
@@ -28,9 +29,10 @@ namespace Assets.Code.Configuration {
     public readonly int targetFPS;
     public readonly Analytics analytics;
     public readonly InitCfg init;
+    public readonly MiniGamesCfg miniGames;
 
-    public GameConfigCommon(int targetFPS, Analytics analytics, InitCfg init) {
-      this.targetFPS = targetFPS; this.analytics = analytics; this.init = init;
+    public GameConfigCommon(int targetFPS, Analytics analytics, InitCfg init, MiniGamesCfg miniGames) {
+      this.targetFPS = targetFPS; this.analytics = analytics; this.init = init; this.miniGames = miniGames;
     }
 
     public static readonly Config.Parser<GameConfigCommon> parser = CfgJson.parser(o => {
@@ -39,7 +41,10 @@ namespace Assets.Code.Configuration {
         o.@int("targetFPS", d.targetFPS),
         new Analytics(o.get("analytics").flatMap(a => a.get("experimentName")).map(e => e.GetString())),
         new InitCfg(o.get("init").fold(d.init.initLORVARELConfigAtNthLevelLoad,
-          i => i.@int("initLORVARELConfigAtNthLevelLoad", d.init.initLORVARELConfigAtNthLevelLoad)))
+          i => i.@int("initLORVARELConfigAtNthLevelLoad", d.init.initLORVARELConfigAtNthLevelLoad))),
+        o.get("miniGames").fold(d.miniGames, m => new MiniGamesCfg(
+          m.@bool("monetizationEnabled", d.miniGames.monetizationEnabled),
+          m.@bool("rewardedVideoMonetizationEnabled", d.miniGames.rewardedVideoMonetizationEnabled)))
       );
     });
 
@@ -90,7 +95,8 @@ namespace Assets.Code.Configuration {
 
   public static class DefaultGameConfigs {
     public static readonly GameConfigCommon common = new GameConfigCommon(
-      60, new GameConfigCommon.Analytics(F.none<string>()), new GameConfigCommon.InitCfg(0)
+      60, new GameConfigCommon.Analytics(F.none<string>()), new GameConfigCommon.InitCfg(0),
+      new MiniGamesCfg(true, true)
     );
 
     public static readonly AdvancedMotoGameConfig advanced = new AdvancedMotoGameConfig();
@@ -118,5 +124,6 @@ namespace Assets.Code.Configuration {
         ? F.some(v) : F.none<JsonElement>();
 
     public static int @int(this JsonElement o, string key, int orElse) => o.get(key).fold(orElse, v => v.GetInt32());
+    public static bool @bool(this JsonElement o, string key, bool orElse) => o.get(key).fold(orElse, v => v.GetBoolean());
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using com.beltelor.LORVARELGame.tlpiab;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using Assets.Code.Screens.LevelFinish;
@@ -53,8 +54,18 @@ namespace Assets.Code.Models {
     }
   }
 
-  public partial class GameCoinsModel { }
-  public partial class CarsSkinModel { }
+  /// <summary>The player's coins, kept in PlayerPrefs.</summary>
+  public partial class GameCoinsModel {
+    public readonly IRxRef<int> coins = PrefVal.player.integer("coins", 0).toRxRef();
+    public void add(int amount) => coins.value += amount;
+  }
+
+  /// <summary>A car skin that can be won; owned once won.</summary>
+  public partial class CarsSkinModel {
+    public readonly string name;
+    public readonly IRxRef<bool> owned;
+    public CarsSkinModel(string name) { this.name = name; owned = PrefVal.player.boolean($"car_owned_{name}", false).toRxRef(); }
+  }
   public partial class AdvancedLevelResult { }
 
   /// <summary>A level of a world, 0-based.</summary>
@@ -79,9 +90,15 @@ namespace Assets.Code.Models {
     /// <summary>The race place; None when the level has no ranking.</summary>
     public readonly Option<FinishPlace> finishPlaceOpt;
 
-    public LevelCompletedData(bool won, Option<FinishPlace> finishPlaceOpt) {
+    /// <summary>Level time in seconds and the stars collected (0..3).</summary>
+    public readonly float time;
+    public readonly int stars;
+
+    public LevelCompletedData(bool won, Option<FinishPlace> finishPlaceOpt, float time = 0, int stars = 0) {
       this.won = won;
       this.finishPlaceOpt = finishPlaceOpt;
+      this.time = time;
+      this.stars = stars;
     }
   }
 }

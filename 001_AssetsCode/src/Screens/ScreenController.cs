@@ -49,10 +49,18 @@ namespace Assets.Code.Screens {
       switch (e) {
         case ScreenEventChangeToScreen c: show(c.screen, true); break;
         case ScreenEventOpenScreen o: open(o.screen); break;
+        case ScreenEventBackClicked _ when current.exists(s => s is PlayScreen.Init):
+          if (!ignoreBackClicks()) ((PlayScreen.Init) current.get).handleBack();
+          break;
+        case ScreenEventPlayLevel p:
+          if (screens.TryGetValue(ScreensEnum.Play, out var play)) ((PlayScreen.Init) play).prepare(p.world, p.level);
+          open(ScreensEnum.Play);
+          break;
         case ScreenEventBackClicked _:
           if (!ignoreBackClicks() && history.Count > 0) show(history.Pop(), false);
           break;
         case ScreenEventHomeClicked _: history.Clear(); open(ScreensEnum.Start, false); break;
+        case ScreenEvent _ when onLevelFinishedEvent(e): break;
         default: log.info($"{nameof(ScreenController)}: nothing handles {e.GetType().Name}"); break;
       }
     }

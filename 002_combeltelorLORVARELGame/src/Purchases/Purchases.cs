@@ -8,6 +8,8 @@ namespace com.beltelor.LORVARELGame.Purchases {
   public interface ITLPSupportedIAB {
     IAPState getState(SubscriptionIAP iap);
     IRxVal<bool> isPurchased(SubscriptionIAP iap);
+    /// <summary>The store's purchase flow; completes with whether it was paid.</summary>
+    Future<bool> buy(SubscriptionIAP iap);
   }
 
   public partial class SubscriptionIAP {

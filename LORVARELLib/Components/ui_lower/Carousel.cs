@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Components.ui {
@@ -10,7 +11,10 @@ namespace com.beltelor.LORVARELLib.Components.ui {
   public partial class Carousel : MonoBehaviour {
     public List<GameObject> elements = new List<GameObject>();
     [SerializeField] float animationSpeed = 10;
-    int page;
+    readonly RxRef<int> _page = new RxRef<int>(0);
+    int page { get => _page.value; set => _page.value = value; }
+    /// <summary>The selected page's index: at once, then on each change.</summary>
+    public IRxVal<int> pageIndex => _page;
 
     public float SpaceBetweenSelectedAndAdjacentPages { get; set; } = 300;
     public float SpaceBetweenOtherPages { get; set; } = 300;

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.EventSystems (events are delivered by EngineHost.pointerDown/pointerUp/click).
 namespace UnityEngine.EventSystems {
   public abstract partial class UIBehaviour : MonoBehaviour {
+    protected virtual void Awake() { }
     protected virtual void OnEnable() { }
     protected virtual void OnRectTransformDimensionsChange() { }
   }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Immutable;
 using Assets.Code;
 using Assets.Code.Ads.GreedyGame;
 using Assets.Code.Configuration;
 using Assets.Code.Init;
+using Assets.Code.Models;
+using Assets.Code.MiniGames;
 using Assets.Code.Screens;
 using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
@@ -16,7 +19,9 @@ using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELGame.Init;
 using com.beltelor.LORVARELGame.Init.Tasks;
+using com.beltelor.LORVARELGame.Purchases;
 using com.beltelor.LORVARELGame.sweet_pricing;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
@@ -57,8 +62,25 @@ namespace Code.Init {
       var loading = new LoadingCoverBinding.Init(main.loadingCover);
       var dialogFactory = new DialogFactory(main.shortInfoDialog, main.canvas.transform);
       var screens = new ScreenController(events, ignoreBackPresses, analytics, log);
+      // The device's back key (Escape) goes back.
+      Observable.everyFrame.subscribeWhileAlive(main.gameObject, _ => { if (Input.GetKeyDown(KeyCode.Escape)) events.push(ScreenEventBackClicked.default_); });
+      // The store and its buy-whole-game product; the stand-in answers unpaid.
+      ITLPSupportedIAB store = new StandInIAB();
+      var allContent = new SubscriptionIAP("all_content");
       // Screens: a binding field on Main and one line here each.
       screens.add(new StartScreenBinding.Init(main.startScreen, events));
+      var coins = new GameCoinsModel();
+      screens.add(new PlayScreen.Init(main.play, events));
+      var worlds = new Worlds(main.worlds, store, allContent);
+      screens.add(levelFinished(main, events, parseConfigsStage, analytics, coins, adsF, worlds.selected.value));
+      screens.add(new WorldSelectBinding.Init(main.worldSelect, worlds, events));
+      screens.add(new LevelSelectBinding.Init(main.levelSelect, worlds, events, log));
+      screens.add(new WorldUnlock(main.worldUnlock, worlds, coins, adsF, analytics, events, log));
+      screens.add(new MiniGamesScreen.Init(
+        main.miniGames, loading, main.cars.ToImmutableList().toNonEmpty().get, events, canvasCamera, dialogFactory,
+        parseConfigsStage.immediateConfigs.gameCommon.miniGames, adsF, store.isPurchased(allContent),
+        adsF.toRxVal().flatMap(ads => ads.fold(RxVal.cached(false), a => a.bannerShowing.map(b => b.isSome))).toRxVal(false)
+      ));
 
       screenDataP.complete(() => screens.screenInfo);
       onInitializationFinishedP.complete(() => screens.open(ScreensEnum.Start));

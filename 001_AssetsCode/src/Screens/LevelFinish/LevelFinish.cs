@@ -54,5 +54,9 @@ namespace Assets.Code.Screens.LevelFinish {
     public FinishPlace(int place) { this.place = place; }
   }
 
-  public class LevelFinishRewards {}
+  [Serializable]
+  public class LevelFinishRewards {
+    /// <summary>Coins a won level pays (before any place multiplier).</summary>
+    public int currency = 100;
+  }
 }

@@ -25,6 +25,12 @@ namespace Assets.Code.Screens.ScreenElements {
       refresh();
     }
 
+    /// <summary>Adds a button (in level order); its taps go to levelButtonClick.</summary>
+    protected void add(LevelButton button) {
+      buttons.Add(button);
+      button.click.subscribe(_levelButtonClick.push);
+    }
+
     protected void refresh() {
       for (var num = 0; num < buttons.Count; num++) {
         var button = buttons[num];

@@ -1,4 +1,5 @@
 using AdvancedInspector;
+using com.beltelor.LORVARELLib.Components;
 using Assets;
 using Assets.Code.Models;
 using com.beltelor.LORVARELLib.Components.ui;
@@ -43,6 +44,30 @@ namespace Assets.Code.Screens.ScreenElements {
 
     [SerializeField]
     int carouselMinDistance;
+
+    protected override void Awake() {
+      if (prevPage) prevPage.EnsureComponent<UIClickForwarder>().onClick.subscribe(onPrevPageClicked);
+      if (nextPage) nextPage.EnsureComponent<UIClickForwarder>().onClick.subscribe(onNextPageClicked);
+      if (pagination) {
+        pagination.blockClicked.subscribe(onPageSelected);
+        carousel.pageIndex.subscribe(onPageChanged);
+      }
+    }
+
+    /// <summary>Makes one button per level of the world, levelsPerScreen a page (a clone of grid, named page1...) in the carousel.</summary>
+    void IWorldBoundedScreenElement.init(WorldModel world) {
+      init(world);
+      foreach (var page in carousel.elements) Destroy(page);
+      carousel.elements.Clear();
+      buttons.Clear();
+      for (var i = 0; i < world.binding.levels.Length; i++) {
+        if (i % levelsPerScreen == 0) carousel.elements.Add(Instantiate(grid, carousel.transform));
+        carousel.elements[totalPages - 1].name = "page" + totalPages;
+        add(Instantiate(button, carousel.elements[totalPages - 1].transform));
+      }
+      if (pagination) pagination.maxActions = (uint) totalPages;
+      carousel.setPageAnimated(0);
+    }
 
     void onPrevPageClicked(Unit _) => carousel.prevPage();
     void onNextPageClicked(Unit _) => carousel.nextPage();

@@ -8,5 +8,11 @@ namespace Assets.Code.Screens.ScreenElements {
   public class LevelSelectPanelMap : LevelSelectPanelBase, IWorldBoundedScreenElement {
     public LevelButton button;
     public List<RectTransform> buttonPositions;
+
+    /// <summary>Makes one button per position, once.</summary>
+    void IWorldBoundedScreenElement.init(Assets.Code.Models.WorldModel world) {
+      init(world);
+      if (buttons.Count == 0) foreach (var position in buttonPositions) add(Instantiate(button, position));
+    }
   }
 }

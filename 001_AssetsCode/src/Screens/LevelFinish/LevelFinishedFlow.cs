@@ -1,0 +1,89 @@
+using Assets.Code;
+using Assets.Code.Configuration;
+using Assets.Code.Models;
+using Assets.Code.Screens.enums;
+using Assets.Code.Screens.Events;
+using Assets.Code.Screens.Forwarded;
+using com.beltelor.LORVARELGame.AdNetworks;
+using com.beltelor.LORVARELGame.Analytics;
+using com.beltelor.LORVARELGame.Configuration;
+using com.beltelor.LORVARELGame.Init;
+using com.beltelor.LORVARELLib.Components;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Reactive;
+using UnityEngine;
+
+namespace Assets.Code.Screens {
+  public partial class ScreenController {
+    Option<ScreenEventLevelEnded> lastLevel;
+
+    /// <summary>A level's end shows the level-finished screen; its restart, next and continue buttons act here.</summary>
+    bool onLevelFinishedEvent(ScreenEvent e) {
+      switch (e) {
+        case ScreenEventLevelEnded l when screens.TryGetValue(ScreensEnum.LevelFinished, out var s):
+          lastLevel = l.some();
+          var screen = (LevelFinishedScreenBase.Init) s;
+          if (screen is LevelFinishedScreen.Init withWorld) withWorld.world = l.world.binding;
+          screen.prepareForShowing(l.level, l.data, l.advancedResult, l.firstPlayExperience);
+          show(screen, false);
+          return true;
+        case ScreenEventRestartClicked _: playLevel(0); return true;
+        case ScreenEventNextLevelClicked _ when lastLevel.exists(l => l.level.index + 1 < l.world.binding.levels.Length):
+          playLevel(1);
+          return true;
+        // After the last level, and after a first play, the world's level select.
+        case ScreenEventNextLevelClicked _:
+        case ScreenEventContinueClicked _: open(ScreensEnum.LevelSelect, false); return true;
+        default: return false;
+      }
+    }
+
+    void playLevel(int offset) {
+      foreach (var l in lastLevel) onEvent(new ScreenEventPlayLevel(l.world, new LevelId(l.level.index + offset)));
+    }
+  }
+}
+
+namespace Code.Init {
+  public static partial class InitializationController {
+    /// <summary>Creates Main's level-finished variant and answers its interstitial, rate-us and new-car requests.</summary>
+    static LevelFinishedScreenBase.Init levelFinished(
+      Main main, IObserver<ScreenEvent> events, ParseConfigsStage<GameConfigCommon, IImmediateConfig> configs,
+      LORVARELAnalytics analytics, GameCoinsModel coins, Future<LORVARELAds> adsF, WorldModel world
+    ) {
+      var screen = main.levelFinished.createScreen(
+        events, world, (IGameSpecificConfig) configs.immediateConfigs.game, configs.immediateConfigs.gameCommon, analytics,
+        coins.some(), main.watchAdToGetMoreCoinsSound.value, adsF
+      );
+      screen.showInterstitial.subscribe(_ => { foreach (var ads in adsF.value) ads.showInterstitial(screen.analyticsScreenName()); });
+      screen.showRateUs.subscribe(_ => main.rateUs.show());
+      screen.selectNewCar.subscribe(car => PlayerPrefs.SetString("selected_car", car.name));
+      return screen;
+    }
+  }
+}
+
+namespace Assets.Code {
+  public partial class RateUsBinding {
+    public UIClickForwarder rate, later;
+    bool joined;
+
+    /// <summary>Opens the dialog unless the player has rated: rate opens the store page, later closes it.</summary>
+    public void show() {
+      var rated = PrefVal.player.boolean("rate_us_rated", false);
+      if (rated.value) return;
+      if (!joined) {
+        joined = true;
+        rate.onClick.subscribe(_ => {
+          rated.value = true;
+          Application.OpenURL($"market://details?id={Application.identifier}");
+          gameObject.SetActive(false);
+        });
+        later.onClick.subscribe(_ => gameObject.SetActive(false));
+      }
+      gameObject.SetActive(true);
+    }
+  }
+}
