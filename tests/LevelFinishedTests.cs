@@ -103,6 +103,8 @@ namespace Tests {
       Assert.Equal(best, text("bestTime"));
       Assert.Equal(1, new[] { "star1", "star2", "star3" }.Count(s => go("wonGO/" + s).activeSelf));
       host.run("click Main/levelFinished/wonGO/continueOnWin");
+      // The win counts for the world: its star shows on the level select.
+      Assert.Equal("1", EngineHost.find("Main/levelSelect/stars/text").GetComponent<Text>().text);
       Assert.Equal("Level Select", screen);
 
       playLevelToItsEnd(false);

@@ -24,6 +24,7 @@ namespace Assets.Code.Screens {
       switch (e) {
         case ScreenEventLevelEnded l when screens.TryGetValue(ScreensEnum.LevelFinished, out var s):
           lastLevel = l.some();
+          if (l.data.won) l.world.completed(l.level, l.data.stars);
           var screen = (LevelFinishedScreenBase.Init) s;
           if (screen is LevelFinishedScreen.Init withWorld) withWorld.world = l.world.binding;
           screen.prepareForShowing(l.level, l.data, l.advancedResult, l.firstPlayExperience);
