@@ -80,11 +80,7 @@ namespace Assets.Code {
     /// <summary>Pushes the body along its heading (with no physics engine, the wheels don't roll it).</summary>
     protected void push(float force) => body.AddForce(body.transform.TransformDirection(Vector3.right) * force);
 
-    /// <summary>
-    /// Turns the tilt input (-1..1) into torque. With limitSpeed no torque is added once the body
-    /// spins at maxTiltSpeed (degrees/s) in the tilt's direction; with scaleByMass the torque
-    /// grows with the body's mass.
-    /// </summary>
+    /// <summary>Tilt input (-1..1) as torque; limitSpeed stops at maxTiltSpeed (degrees/s), scaleByMass scales by mass.</summary>
     protected void handleTilt(
       float tilt, float tiltStrength, float maxTiltSpeed, Rigidbody2D body, bool limitSpeed, bool scaleByMass
     ) {

@@ -30,9 +30,4 @@ namespace Assets.Code {
     public LevelSelectBinding levelSelect;
     public Screens.Unlock.WorldUnlockScreen worldUnlock;
   }
-
-  /// <summary>The rate-us dialog; hidden until asked for.</summary>
-  public partial class RateUsBinding : MonoBehaviour {
-    public void init() => gameObject.SetActive(false);
-  }
 }

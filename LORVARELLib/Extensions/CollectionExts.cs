@@ -37,9 +37,6 @@ namespace com.beltelor.LORVARELLib.Extensions {
       return Option<B>.None;
     }
 
-    /// <summary>The sequence followed by one more element.</summary>
-    public static IEnumerable<A> Concat<A>(this IEnumerable<A> e, A a) => Enumerable.Concat(e, new[] { a });
-
     public static string mkString<A>(this IEnumerable<A> e, string separator) => string.Join(separator, e.Select(a => a.s()));
     public static string mkStringEnum<A>(this IEnumerable<A> e, string separator, string start, string end) =>
       start + e.mkString(separator) + end;

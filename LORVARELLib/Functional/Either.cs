@@ -30,10 +30,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     }
     public B getOrElse(B orElse) => isRight ? _right : orElse;
     public Try<B> toTry(Fn<A, Exception> onLeft) => isRight ? new Try<B>(_right) : new Try<B>(onLeft(_left));
-    public Option<B> getOrLog(string errorMessage, UnityEngine.Object context = null) {
-      if (isLeft) Log.@default.error($"{errorMessage}: {_left}");
-      return rightValue;
-    }
 
     public bool Equals(Either<A, B> o) => isRight == o.isRight && (isRight
       ? EqualityComparer<B>.Default.Equals(_right, o._right)

@@ -48,7 +48,6 @@ namespace com.beltelor.LORVARELLib.Functional {
     public OneOf(B b) { a = default; this.b = b; c = default; which = 1; }
     public OneOf(C c) { a = default; b = default; this.c = c; which = 2; }
 
-    public bool isA => which == 0;
     public bool isB => which == 1;
     public bool isC => which == 2;
 

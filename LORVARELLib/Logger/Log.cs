@@ -19,16 +19,12 @@ namespace com.beltelor.LORVARELLib.Logger {
   public static partial class Log {
     public enum Level : byte { VERBOSE, DEBUG, INFO, WARN, ERROR }
 
-    /// <summary>Writes to Unity's console at and above level.</summary>
-    public sealed class UnityLog : ILog {
-      public Level level;
-      readonly string scope;
-      public UnityLog(Level level, string scope = null) { this.level = level; this.scope = scope; }
-
-      public bool willLog(Level l) => l >= level;
+    /// <summary>Writes to Unity's console at INFO and above.</summary>
+    sealed class UnityLog : ILog {
+      public bool willLog(Level l) => l >= Level.INFO;
       public void log(Level l, LogEntry entry) {
         if (!willLog(l)) return;
-        var msg = $"{(scope == null ? "" : $"[{scope}] ")}{entry}";
+        var msg = entry.ToString();
         if (l >= Level.ERROR) UnityEngine.Debug.LogError(msg);
         else if (l == Level.WARN) UnityEngine.Debug.LogWarning(msg);
         else UnityEngine.Debug.Log(msg);
@@ -45,9 +41,8 @@ namespace com.beltelor.LORVARELLib.Logger {
       public ILog withScope(string s) => new ScopedLog(this, s);
     }
 
-    public static readonly UnityLog unityLog = new UnityLog(Level.INFO);
-    public static ILog @default => unityLog;
-    public static ILog d => unityLog;
+    public static readonly ILog @default = new UnityLog();
+    public static ILog d => @default;
   }
 
   public readonly partial struct LogEntry {

@@ -6,7 +6,7 @@ using AndroidStandIns;
 
 namespace UnityEngine {
   public static partial class AndroidDevice {
-    public static string country, packageName, versionName, downloadsDirectory;
+    public static string country, packageName, downloadsDirectory;
     public static int versionCode;
     public static List<string> accounts; // Google accounts
     public static HashSet<string> installedPackages;
@@ -27,7 +27,6 @@ namespace UnityEngine {
     public static void reset() {
       country = "US";
       packageName = "com.example.game";
-      versionName = "1.0";
       versionCode = 1;
       accounts = new List<string> { "player@example.com" };
       installedPackages = new HashSet<string>();

@@ -28,10 +28,6 @@ namespace UnityEngine {
     public T CallStatic<T>(string methodName, params object[] args) => (T) JavaBridge.conv(JavaBridge.call(type, null, methodName, args), typeof(T));
     public T Get<T>(string fieldName) => (T) JavaBridge.conv(JavaBridge.field(type, fieldName, false).GetValue(obj), typeof(T));
     public T GetStatic<T>(string fieldName) => (T) JavaBridge.conv(JavaBridge.field(type, fieldName, true).GetValue(null), typeof(T));
-    public void SetStatic<T>(string fieldName, T val) {
-      var f = JavaBridge.field(type, fieldName, true);
-      f.SetValue(null, JavaBridge.conv(val, f.FieldType));
-    }
     public void Dispose() { }
     public override string ToString() => obj?.ToString() ?? type.FullName;
   }

@@ -1,5 +1,4 @@
 // Stands in for the Android platform Java classes the project calls (Unity player activity, Context, Intent, packages, accounts, storage, locale).
-using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -12,9 +11,6 @@ namespace AndroidStandIns {
   public partial class Activity : Context {
     public string getPackageName() => AndroidDevice.packageName;
     public PackageManager getPackageManager() => new PackageManager();
-    public Activity getApplicationContext() => this;
-    public object getSystemService(string name) => name == "account" ? new AccountManager() : null;
-    public virtual void unbindService(AndroidJavaProxy conn) { }
     public virtual bool bindService(Intent service, AndroidJavaProxy conn, int flags) {
       if (service.action != LicensingService.ACTION) return false;
       EngineHost.runNextFrame(() => conn.Invoke("onServiceConnected", new object[] { service.action, new LicensingService() }));
@@ -24,39 +20,32 @@ namespace AndroidStandIns {
 
   public partial class Intent {
     public readonly string action;
-    public string package;
     public Intent(string action) { this.action = action; }
-    public Intent setPackage(string packageName) { package = packageName; return this; }
   }
 
   public partial class PackageManager {
     public PackageInfo getPackageInfo(string packageName, int flags) =>
       packageName == AndroidDevice.packageName
-        ? new PackageInfo { packageName = packageName, versionCode = AndroidDevice.versionCode, versionName = AndroidDevice.versionName }
+        ? new PackageInfo { versionCode = AndroidDevice.versionCode }
         : AndroidDevice.installedPackages.Contains(packageName)
-          ? new PackageInfo { packageName = packageName, versionCode = 1, versionName = "1.0" }
+          ? new PackageInfo { versionCode = 1 }
           : throw new AndroidJavaException("android.content.pm.PackageManager$NameNotFoundException: " + packageName);
   }
 
-  public partial class PackageInfo {
-    public string packageName, versionName;
-    public int versionCode;
-  }
+  public partial class PackageInfo { public int versionCode; }
 
   public partial class AccountManager {
     public static AccountManager get(object context) => new AccountManager();
     public Account[] getAccountsByType(string type) =>
-      type == "com.google" ? AndroidDevice.accounts.Select(a => new Account { name = a, type = type }).ToArray() : new Account[0];
+      type == "com.google" ? AndroidDevice.accounts.Select(a => new Account { name = a }).ToArray() : new Account[0];
   }
 
-  public partial class Account { public string name, type; }
+  public partial class Account { public string name; }
 
   // android.os.Environment
   public partial class AndroidEnvironment {
     public const string DIRECTORY_DOWNLOADS = "Download";
-    public static JavaFile getExternalStoragePublicDirectory(string type) => new JavaFile(
-      type == DIRECTORY_DOWNLOADS ? AndroidDevice.downloadsDirectory : Path.Combine(Path.GetDirectoryName(AndroidDevice.downloadsDirectory), type)
-    );
+    public static JavaFile getExternalStoragePublicDirectory(string type) => new JavaFile(AndroidDevice.downloadsDirectory);
   }
 
   // java.io.File
@@ -64,9 +53,6 @@ namespace AndroidStandIns {
     readonly string path;
     public JavaFile(string path) { this.path = path; }
     public string getPath() => path;
-    public string getAbsolutePath() => Path.GetFullPath(path);
-    public bool exists() => File.Exists(path) || Directory.Exists(path);
-    public bool mkdirs() => !exists() && Directory.CreateDirectory(path).Exists;
     public override string ToString() => path;
   }
 

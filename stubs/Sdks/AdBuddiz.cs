@@ -20,28 +20,18 @@ public partial class AdBuddizBinding {
 }
 
 public partial class AdBuddizManager {
-  public delegate void DidCacheAd();
-  public delegate void DidClick();
-  public delegate void DidFailToShowAd(string adBuddizError);
-  public delegate void DidHideAd();
-  public delegate void DidShowAd();
-  public static event DidCacheAd didCacheAd;
-  public static event DidClick didClick;
-  public static event DidFailToShowAd didFailToShowAd;
-  public static event DidHideAd didHideAd;
-  public static event DidShowAd didShowAd;
+  public static event System.Action didCacheAd, didClick, didHideAd, didShowAd;
+  public static event System.Action<string> didFailToShowAd;
 
   internal static void cached() => didCacheAd?.Invoke();
   internal static void shown() { didShowAd?.Invoke(); didHideAd?.Invoke(); }
 }
 
 public partial class AdBuddizRewardedVideoManager {
-  public delegate void DidFetch();
-  public delegate void DidFail(string adBuddizError);
   public delegate void DidComplete();
   public delegate void DidNotComplete();
-  public static event DidFetch didFetch;
-  public static event DidFail didFail;
+  public static event System.Action didFetch;
+  public static event System.Action<string> didFail;
   public static event DidComplete didComplete;
   public static event DidNotComplete didNotComplete;
 

@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine.Advertisements {
-  public enum ShowResult { Failed, Skipped, Finished }
+  public enum ShowResult { Finished }
   public enum PlacementState { Ready, NotAvailable, Disabled, Waiting, NoFill }
 
   public partial class ShowOptions {

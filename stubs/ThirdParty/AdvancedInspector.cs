@@ -2,13 +2,10 @@
 using System;
 
 namespace AdvancedInspector {
-  public enum HelpType { None, Info, Warning, Error }
+  public enum HelpType { Info }
 
   [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
-  public partial class AdvancedInspectorAttribute : Attribute {
-    public AdvancedInspectorAttribute() { }
-    public AdvancedInspectorAttribute(bool inspectDefaultItems) { }
-  }
+  public partial class AdvancedInspectorAttribute : Attribute { public AdvancedInspectorAttribute(bool inspectDefaultItems) { } }
   [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
   public partial class GroupAttribute : Attribute { public GroupAttribute(string name) { } }
   [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]

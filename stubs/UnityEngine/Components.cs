@@ -3,10 +3,9 @@ using System;
 
 namespace UnityEngine {
   public partial class Camera : Behaviour {
-    public float orthographicSize { get; set; } = 5;
-    // Orthographic: the screen centre maps to the camera position.
+    // Orthographic, size 5: the screen centre maps to the camera position.
     public Vector3 ScreenToWorldPoint(Vector3 position) {
-      float k = 2 * orthographicSize / Screen.height;
+      float k = 10f / Screen.height;
       var p = transform.position;
       return new Vector3(p.x + (position.x - Screen.width / 2f) * k, p.y + (position.y - Screen.height / 2f) * k, position.z);
     }
@@ -17,14 +16,6 @@ namespace UnityEngine {
 
   public partial class AudioClip : Object { }
   public partial class AudioSource : Behaviour {
-    public AudioClip clip { get; set; }
-    public float volume { get; set; } = 1;
-    public bool loop { get; set; }
-    public bool mute { get; set; }
-    public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-    public bool isPlaying { get; private set; }
-    public void Play() => isPlaying = clip;
-    public void Stop() => isPlaying = false;
     public void PlayOneShot(AudioClip clip) { }
   }
 
@@ -58,28 +49,19 @@ namespace UnityEngine {
     internal override Vector3 shape => size;
   }
 
-  // Made by the host or tests and handed to EngineHost.collisionEnter2D/collisionExit2D.
+  // Made by the host or tests and handed to EngineHost.collisionEnter2D.
   public partial class Collision2D {
     public GameObject gameObject { get; set; }
-    public Collider2D collider { get; set; }
-    public Collider2D otherCollider { get; set; }
   }
 
-  public partial class Renderer : Component {
-    public bool enabled { get; set; } = true;
-  }
-  public partial class SpriteRenderer : Renderer {
+  public partial class SpriteRenderer : Component {
     public Sprite sprite { get; set; }
-    public Color color { get; set; } = Color.white;
   }
 
   public partial class Sprite : Object { }
-  public partial class Texture : Object {
-    public virtual int width { get; set; }
-    public virtual int height { get; set; }
-  }
+  public partial class Texture : Object { }
   public partial class Texture2D : Texture {
-    public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    public Texture2D(int width, int height) { }
   }
   public partial class Shader : Object { }
   public partial class Material : Object {
@@ -98,16 +80,9 @@ namespace UnityEngine {
   }
 
   [AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
-  [AttributeUsage(AttributeTargets.Field)] public sealed partial class HideInInspector : Attribute { }
-  [AttributeUsage(AttributeTargets.Field)] public partial class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-  [AttributeUsage(AttributeTargets.Field)] public partial class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
   [AttributeUsage(AttributeTargets.Field)] public sealed partial class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-  [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-  public sealed partial class RequireComponent : Attribute { public RequireComponent(Type type) { } }
   [AttributeUsage(AttributeTargets.Class)]
   public sealed partial class CreateAssetMenuAttribute : Attribute {
     public string menuName { get; set; }
-    public string fileName { get; set; }
-    public int order { get; set; }
   }
 }

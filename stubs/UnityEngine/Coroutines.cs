@@ -9,13 +9,12 @@ namespace UnityEngine {
   // Steps once per frame: null = next frame, a yielded IEnumerator runs nested, YieldInstructions wait.
   public sealed partial class Coroutine : YieldInstruction {
     internal readonly MonoBehaviour owner;
-    internal readonly IEnumerator root;
     internal bool done;
     readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
     object wait;
     float until;
 
-    internal Coroutine(MonoBehaviour owner, IEnumerator root) { this.owner = owner; this.root = root; stack.Push(root); }
+    internal Coroutine(MonoBehaviour owner, IEnumerator root) { this.owner = owner; stack.Push(root); }
 
     internal bool waiting {
       get {
@@ -47,14 +46,9 @@ namespace UnityEngine {
   }
 
   public partial class AsyncOperation : YieldInstruction {
-    Action<AsyncOperation> _completed;
     public bool isDone { get; internal set; }
     public float progress { get; internal set; }
-    public event Action<AsyncOperation> completed {
-      add { if (isDone) value(this); else _completed += value; }
-      remove { _completed -= value; }
-    }
-    internal void finish() { progress = 1; isDone = true; var c = _completed; _completed = null; c?.Invoke(this); }
+    internal void finish() { progress = 1; isDone = true; }
   }
 
   public partial class ResourceRequest : AsyncOperation {
@@ -64,26 +58,5 @@ namespace UnityEngine {
   public sealed partial class WaitForSeconds : YieldInstruction {
     internal readonly float seconds;
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
-  }
-
-  public abstract partial class CustomYieldInstruction : IEnumerator {
-    public abstract bool keepWaiting { get; }
-    public object Current => null;
-    public bool MoveNext() => keepWaiting;
-    public virtual void Reset() { }
-  }
-
-  public partial class WaitForSecondsRealtime : CustomYieldInstruction {
-    float until = -1;
-    public float waitTime { get; set; }
-    public WaitForSecondsRealtime(float time) { waitTime = time; }
-    public override bool keepWaiting {
-      get {
-        if (until < 0) until = Time.realtimeSinceStartup + waitTime;
-        if (Time.realtimeSinceStartup < until) return true;
-        until = -1;
-        return false;
-      }
-    }
   }
 }

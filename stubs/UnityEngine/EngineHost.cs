@@ -12,9 +12,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine {
   public static partial class EngineHost {
     public static float frameDelta = 1 / 60f;
-    public static int fillDepth = 6;
-    public static int mainThreadId { get; private set; } = Environment.CurrentManagedThreadId;
-    public static bool isMainThread => Environment.CurrentManagedThreadId == mainThreadId;
+    const int fillDepth = 6;
 
     internal const string DontDestroyScene = "DontDestroyOnLoad";
     internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -28,7 +26,6 @@ namespace UnityEngine {
     public static void step(int frames = 1) { for (int i = 0; i < frames; i++) frame(); }
 
     static void frame() {
-      mainThreadId = Environment.CurrentManagedThreadId;
       inFrame = true;
       try {
         Time.advance(frameDelta);
@@ -88,14 +85,13 @@ namespace UnityEngine {
       for (var t = go.transform; !(t is null); t = t.parent) {
         var hs = t.gameObject.comps.Where(c => c is H && (!(c is Behaviour b) || b.isActiveAndEnabled)).ToArray();
         if (hs.Length == 0) continue;
-        var e = new PointerEventData(EventSystem.current) { pointerPress = t.gameObject };
+        var e = new PointerEventData();
         foreach (var h in hs) try { f(h as H, e); } catch (Exception ex) { Debug.LogException(ex); }
         return;
       }
     }
 
     public static void collisionEnter2D(GameObject go, Collision2D c) => broadcast(go, "OnCollisionEnter2D", c);
-    public static void collisionExit2D(GameObject go, Collision2D c) => broadcast(go, "OnCollisionExit2D", c);
     public static void triggerEnter2D(GameObject go, Collider2D other) => broadcast(go, "OnTriggerEnter2D", other);
     public static void triggerExit2D(GameObject go, Collider2D other) => broadcast(go, "OnTriggerExit2D", other);
 
@@ -112,7 +108,6 @@ namespace UnityEngine {
       Resources.unloadAll();
       PlayerPrefs.load();
       frameDelta = 1 / 60f;
-      mainThreadId = Environment.CurrentManagedThreadId;
     }
 
     // ---- messages and activation

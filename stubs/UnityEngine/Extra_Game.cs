@@ -3,10 +3,10 @@ using System.Linq;
 
 namespace UnityEngine {
   public partial class Rigidbody2D {
-    /// <summary>Changes the angular velocity (degrees/s) over one fixed step; inertia is taken as the mass.</summary>
+    // Degrees/s over one fixed step; inertia is taken as the mass.
     public void AddTorque(float torque) => angularVelocity += torque * Mathf.Rad2Deg * Time.fixedDeltaTime / mass;
 
-    /// <summary>After the scripts' FixedUpdate: each active body moves by its velocity and turns by its angular velocity (kept in [0, 360)).</summary>
+    // After the scripts' FixedUpdate: each active body moves and turns (rotation kept in [0, 360)).
     internal static void simulate() {
       foreach (var b in EngineHost.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<Rigidbody2D>().ToArray()) {
         b.transform.position += (Vector3) (b.velocity * Time.fixedDeltaTime);

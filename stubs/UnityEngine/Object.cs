@@ -27,7 +27,6 @@ namespace UnityEngine {
       else obj.destroyed = true;
     }
 
-    public static Object Instantiate(Object original) => EngineHost.clone(original, null, null);
     public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.clone(original, null, null);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineHost.clone(original, parent, null);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
@@ -35,9 +34,7 @@ namespace UnityEngine {
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
       (T)EngineHost.clone(original, parent, position);
 
-    public static Object FindObjectOfType(Type type) =>
-      EngineHost.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).FirstOrDefault(type.IsInstanceOfType);
-    public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
+    public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
     public static T[] FindObjectsOfType<T>() where T : Object =>
       EngineHost.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<T>().ToArray();
 
@@ -51,7 +48,6 @@ namespace UnityEngine {
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject?.transform;
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -88,8 +84,6 @@ namespace UnityEngine {
       c.run();
       return c;
     }
-    public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineHost.coroutines) if (c.owner == (object)this && c.root == routine) c.done = true; }
-    public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == (object)this) routine.done = true; }
     public void StopAllCoroutines() { foreach (var c in EngineHost.coroutines) if (c.owner == (object)this) c.done = true; }
 
     internal override void destroyComponent(bool wasActive) {
@@ -121,11 +115,9 @@ namespace UnityEngine {
       EngineHost.objects.Add(this);
       EngineHost.roots.Add(transform);
     }
-    public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
     // Every object gets a RectTransform, so UI casts of transform always hold.
     public Transform transform { get; }
-    public GameObject gameObject => this;
     public int layer { get; set; }
     public bool activeSelf => _active;
     public bool activeInHierarchy => _active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
@@ -151,7 +143,6 @@ namespace UnityEngine {
     }
 
     public T GetComponent<T>() { foreach (var c in comps) if (c is T t) return t; return default; }
-    public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
     public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var r = new List<T>(); collect(this, includeInactive, r); return r.ToArray(); }
@@ -172,7 +163,7 @@ namespace UnityEngine {
     }
   }
 
-  public partial class Transform : Component, IEnumerable {
+  public partial class Transform : Component {
     internal Transform _parent;
     internal readonly List<Transform> children = new List<Transform>();
 
@@ -186,7 +177,6 @@ namespace UnityEngine {
     }
     public Transform parent { get => _parent; set => SetParent(value); }
     public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
     internal List<Transform> siblings => _parent is null ? EngineHost.roots : _parent.children;
 
     public void SetParent(Transform parent, bool worldPositionStays = true) {
@@ -204,7 +194,6 @@ namespace UnityEngine {
     public int GetSiblingIndex() => siblings.IndexOf(this);
     public void SetSiblingIndex(int index) { var s = siblings; s.Remove(this); s.Insert(Math.Clamp(index, 0, s.Count), this); }
     public void SetAsFirstSibling() => SetSiblingIndex(0);
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
     public Transform Find(string n) {
       var t = this;
@@ -216,8 +205,6 @@ namespace UnityEngine {
       float r = eulerAngles.z * Mathf.Deg2Rad, c = (float)Math.Cos(r), s = (float)Math.Sin(r);
       return new Vector3(direction.x * c - direction.y * s, direction.x * s + direction.y * c, direction.z);
     }
-
-    public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
     internal virtual void copyFrom(Transform o) { localPosition = o.localPosition; localScale = o.localScale; eulerAngles = o.eulerAngles; }
   }
@@ -233,7 +220,7 @@ namespace UnityEngine {
       get => _sizeDelta;
       set { if (_sizeDelta == value) return; _sizeDelta = value; EngineHost.broadcast(gameObject, "OnRectTransformDimensionsChange"); }
     }
-    public Rect rect => new Rect(-_sizeDelta.x / 2, -_sizeDelta.y / 2, _sizeDelta.x, _sizeDelta.y);
+    public Rect rect => new Rect { width = _sizeDelta.x, height = _sizeDelta.y };
     internal override void copyFrom(Transform o) { base.copyFrom(o); if (o is RectTransform r) _sizeDelta = r._sizeDelta; }
   }
 }

@@ -12,34 +12,27 @@ namespace UnityEngine {
     internal static bool inFixed;
     public static float time { get; private set; }
     public static float deltaTime => inFixed ? fixedDeltaTime : _deltaTime;
-    public static float unscaledTime { get; private set; }
     public static float unscaledDeltaTime { get; private set; }
     public static float realtimeSinceStartup { get; private set; }
     public static float timeScale { get; set; } = 1;
     public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float fixedTime { get; internal set; }
-    public static int frameCount { get; private set; }
+    internal static float fixedTime;
+    internal static int frameCount;
 
     internal static void advance(float dt) {
       frameCount++;
       unscaledDeltaTime = dt;
       _deltaTime = dt * timeScale;
       time += _deltaTime;
-      unscaledTime += dt;
       realtimeSinceStartup += dt;
     }
     internal static void reset() {
-      time = unscaledTime = realtimeSinceStartup = fixedTime = _deltaTime = unscaledDeltaTime = 0;
+      time = realtimeSinceStartup = fixedTime = _deltaTime = unscaledDeltaTime = 0;
       frameCount = 0; timeScale = 1; fixedDeltaTime = 0.02f;
     }
   }
 
-  public enum KeyCode {
-    None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-    UpArrow = 273, DownArrow, RightArrow, LeftArrow, Mouse0 = 323, Mouse1, Mouse2
-  }
+  public enum KeyCode { Escape = 27, R = 114 }
 
   // Input values are set by the host or tests (setKey, acceleration, mousePosition).
   public static partial class Input {
@@ -48,18 +41,13 @@ namespace UnityEngine {
     public static Vector3 mousePosition { get; set; }
     // Stub-only: the change counts for the current frame inside step, else for the next one.
     public static void setKey(KeyCode key, bool pressed) => keys[key] = (pressed, EngineHost.inFrame ? Time.frameCount : Time.frameCount + 1);
-    public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var k) && k.held;
     public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var k) && k.held && k.frame == Time.frameCount;
-    public static bool GetKeyUp(KeyCode key) => keys.TryGetValue(key, out var k) && !k.held && k.frame == Time.frameCount;
     internal static void reset() { keys.Clear(); acceleration = mousePosition = Vector3.zero; }
   }
 
-  public enum RuntimePlatform {
-    OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-    LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
-  }
+  public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-  public enum LogType { Error, Assert, Warning, Log, Exception }
+  public enum LogType { Error, Warning, Log, Exception }
   public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
   public static partial class Application {
@@ -69,7 +57,6 @@ namespace UnityEngine {
     public static bool isEditor => false;
     public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
     public static int targetFrameRate { get; set; } = -1;
-    public static string version { get; set; } = "1.0";
     public static string identifier { get; set; } = "com.example.game";
     // Env var UNITY_PERSISTENT_DATA, else a folder in the temp dir.
     public static string persistentDataPath {
@@ -80,7 +67,6 @@ namespace UnityEngine {
         }
         return _persistentDataPath;
       }
-      set => _persistentDataPath = value;
     }
     // Stub-only: the URLs OpenURL was asked to open.
     public static readonly List<string> openedURLs = new List<string>();
@@ -106,11 +92,10 @@ namespace UnityEngine {
     static readonly Dictionary<string, Func<Object>> makers = new Dictionary<string, Func<Object>>();
     static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
     public static void register(string path, Func<Object> make) { makers[path] = make; loaded.Remove(path); }
-    public static Object Load(string path) {
-      if (loaded.TryGetValue(path, out var o) && o) return o;
-      return makers.TryGetValue(path, out var m) ? loaded[path] = m() : null;
+    public static T Load<T>(string path) where T : Object {
+      if (!loaded.TryGetValue(path, out var o) || !o) o = makers.TryGetValue(path, out var m) ? loaded[path] = m() : null;
+      return o as T;
     }
-    public static T Load<T>(string path) where T : Object => Load(path) as T;
     public static ResourceRequest LoadAsync<T>(string path) where T : Object {
       var r = new ResourceRequest { asset = Load<T>(path) };
       r.finish();
@@ -140,12 +125,9 @@ namespace UnityEngine {
 
     public static void SetString(string key, string value) => set(key, "s" + value);
     public static void SetInt(string key, int value) => set(key, "i" + value.ToString(CultureInfo.InvariantCulture));
-    public static void SetFloat(string key, float value) => set(key, "f" + value.ToString("R", CultureInfo.InvariantCulture));
     public static string GetString(string key, string defaultValue = "") => get(key, 's', out var v) ? v : defaultValue;
     public static int GetInt(string key, int defaultValue = 0) => get(key, 'i', out var v) ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-    public static float GetFloat(string key, float defaultValue = 0) => get(key, 'f', out var v) ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
     public static bool HasKey(string key) => d.ContainsKey(key);
-    public static void DeleteKey(string key) { if (d.Remove(key)) Save(); }
     public static void DeleteAll() { d.Clear(); Save(); }
     public static void Save() {
       if (string.IsNullOrEmpty(file)) return;
@@ -163,12 +145,8 @@ namespace UnityEngine {
       Application.log(s, stack, type);
     }
     public static void Log(object message) => write(LogType.Log, message);
-    public static void Log(object message, Object context) => write(LogType.Log, message);
     public static void LogWarning(object message) => write(LogType.Warning, message);
-    public static void LogWarning(object message, Object context) => write(LogType.Warning, message);
     public static void LogError(object message) => write(LogType.Error, message);
-    public static void LogError(object message, Object context) => write(LogType.Error, message);
     public static void LogException(Exception exception) => write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-    public static void LogException(Exception exception, Object context) => LogException(exception);
   }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Text.Json;
@@ -109,19 +108,11 @@ namespace Assets.Code.Configuration {
     );
   }
 
-  /// <summary>JSON reading for the game configs: a missing key gives its default, a wrong value fails the parse.</summary>
-  static class CfgJson {
-    public static Config.Parser<A> parser<A>(Fn<JsonElement, A> read) => json => {
-      if (json.ValueKind != JsonValueKind.Object) return Either<string, A>.Left($"Expected an object, got {json.ValueKind}");
-      try { return new Either<string, A>(read(json)); }
-      catch (Exception e) when (e is InvalidOperationException || e is FormatException) {
-        return Either<string, A>.Left(e.Message);
-      }
-    };
-
+  /// <summary>Game config fields: a missing (or null) key gives its default; a config that is no object fails.</summary>
+  static class JsonDefaults {
     public static Option<JsonElement> get(this JsonElement o, string key) =>
-      o.ValueKind == JsonValueKind.Object && o.TryGetProperty(key, out var v) && v.ValueKind != JsonValueKind.Null
-        ? F.some(v) : F.none<JsonElement>();
+      o.ValueKind != JsonValueKind.Object ? throw new FormatException($"Expected an object, got {o.ValueKind}")
+        : o.TryGetProperty(key, out var v) && v.ValueKind != JsonValueKind.Null ? F.some(v) : F.none<JsonElement>();
 
     public static int @int(this JsonElement o, string key, int orElse) => o.get(key).fold(orElse, v => v.GetInt32());
     public static bool @bool(this JsonElement o, string key, bool orElse) => o.get(key).fold(orElse, v => v.GetBoolean());

@@ -16,7 +16,7 @@ public static class FKRsGeneratedBuildInfo {
 }
 
 /// <summary>Unity layer indices.</summary>
-public enum SRLayers { Default = 0, Water = 4, UI = 5, Body = 8, Wheel = 9, Biker_Cage = 10 }
+public enum SRLayers { Body = 8, Wheel = 9, Biker_Cage = 10 }
 
 public enum SRSortingLayers { Default, Foreground }
 

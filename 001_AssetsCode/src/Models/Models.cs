@@ -21,6 +21,15 @@ namespace Assets.Code.Models {
       this.levelsCompleted = levelsCompleted;
       this.purchaseInfo = purchaseInfo;
     }
+
+    /// <summary>A won level counts as completed, and stars beyond its best add to the world's total.</summary>
+    public void completed(LevelId level, int stars) {
+      var best = PrefVal.player.integer($"world.{binding.name}.level{level.index}.stars", 0);
+      ((IRxRef<int>) levelsCompleted).value = Math.Max(levelsCompleted.value, level.index + 1);
+      if (stars <= best.value) return;
+      ((IRxRef<int>) totalStars).value += stars - best.value;
+      best.value = stars;
+    }
   }
 
   /// <summary>Fuel of the advanced game: one unit comes back every refillEvery up to maxFuel.</summary>
@@ -52,12 +61,27 @@ namespace Assets.Code.Models {
       refill();
       return _currentFuel.value >= maxFuel ? TimeSpan.Zero : refillFrom + refillEvery - DateTime.Now;
     }
+
+    /// <summary>Uses one unit of fuel; false when the tank is empty.</summary>
+    public bool tryUse() {
+      refill();
+      if (_currentFuel.value == 0) return false;
+      _currentFuel.value--;
+      return true;
+    }
   }
 
   /// <summary>The player's coins, kept in PlayerPrefs.</summary>
   public partial class GameCoinsModel {
     public readonly IRxRef<int> coins = PrefVal.player.integer("coins", 0).toRxRef();
     public void add(int amount) => coins.value += amount;
+
+    /// <summary>Spends amount when there are that many coins.</summary>
+    public bool trySpend(int amount) {
+      if (coins.value < amount) return false;
+      coins.value -= amount;
+      return true;
+    }
   }
 
   /// <summary>A car skin that can be won; owned once won.</summary>

@@ -39,34 +39,4 @@ namespace Assets.Code.Models {
 
     public void unlock(WorldModel w) => PlayerPrefs.SetInt(unlockedKey(w), 1);
   }
-
-  public partial class WorldModel {
-    /// <summary>A won level counts as completed, and stars beyond its best add to the world's total.</summary>
-    public void completed(LevelId level, int stars) {
-      var best = PrefVal.player.integer($"world.{binding.name}.level{level.index}.stars", 0);
-      ((IRxRef<int>) levelsCompleted).value = Math.Max(levelsCompleted.value, level.index + 1);
-      if (stars <= best.value) return;
-      ((IRxRef<int>) totalStars).value += stars - best.value;
-      best.value = stars;
-    }
-  }
-
-  public partial class GameCoinsModel {
-    /// <summary>Spends amount when there are that many coins.</summary>
-    public bool trySpend(int amount) {
-      if (coins.value < amount) return false;
-      coins.value -= amount;
-      return true;
-    }
-  }
-
-  public partial class AdvancedGameModel {
-    /// <summary>Uses one unit of fuel; false when the tank is empty.</summary>
-    public bool tryUse() {
-      refill();
-      if (_currentFuel.value == 0) return false;
-      _currentFuel.value--;
-      return true;
-    }
-  }
 }

@@ -15,7 +15,14 @@ using UnityEngine.Audio;
 
 namespace Assets.Code.Screens {
   /// <summary>Plays a level of a world: its car, its play UI variant, the time, the stars, won or lost.</summary>
-  public partial class PlayScreen {
+  public partial class PlayScreen : ScreenBehaviour {
+    /// <summary>The input that the car's physics step consumes.</summary>
+    public struct CarInput {
+      public readonly BaseCar.DriveMode driveMode;
+      public readonly float tilt;
+      public CarInput(BaseCar.DriveMode driveMode, float tilt) { this.driveMode = driveMode; this.tilt = tilt; }
+    }
+
     [SerializeField] PausePanelBinding pausePanel;
     [SerializeField] UnityOptionGraphicStyle graphicStyle;
     /// <summary>The level's camera (the block levels' grid is under it).</summary>
@@ -27,6 +34,13 @@ namespace Assets.Code.Screens {
     void FixedUpdate() => fixedStep?.Invoke();
 
     public partial class Init : DefaultScreen, IEphemeralScreen, IDisposable {
+      public partial class LevelInit {
+        /// <summary>Achievement stars collected in the level.</summary>
+        public readonly IRxRef<int> achievementStars = RxRef.a(0);
+        /// <summary>Seconds played in the current level.</summary>
+        public float levelPlayTime;
+      }
+
       const string FIRST_PLAY_DONE = "firstPlayDone";
       readonly PlayScreen backing;
       readonly IObserver<ScreenEvent> events;

@@ -8,17 +8,12 @@ using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Assets.Code.Screens.Events {
-  /// <summary>Opens the screen joined under that name.</summary>
-  public sealed class ScreenEventOpenScreen : ScreenEvent {
-    public readonly ScreensEnum screen;
-    public ScreenEventOpenScreen(ScreensEnum screen) { this.screen = screen; }
-  }
-}
-
 namespace Assets.Code.Screens {
   /// <summary>Shows one screen at a time and moves between them on the screen events.</summary>
   public partial class ScreenController {
+    /// <summary>While it returns true, back presses are ignored.</summary>
+    public delegate bool IgnoreBackClicks();
+
     readonly Dictionary<ScreensEnum, IUsableScreen> screens = new Dictionary<ScreensEnum, IUsableScreen>();
     readonly Stack<IUsableScreen> history = new Stack<IUsableScreen>();
     readonly IgnoreBackClicks ignoreBackClicks;

@@ -53,33 +53,6 @@ namespace Assets.Code.Screens {
     }
   }
 
-  public partial class ScreenController {
-    /// <summary>While it returns true, back presses are ignored.</summary>
-    public delegate bool IgnoreBackClicks();
-  }
-
-  public partial class PlayScreen : ScreenBehaviour {
-    /// <summary>The input that the car's physics step consumes.</summary>
-    public struct CarInput {
-      public readonly BaseCar.DriveMode driveMode;
-      public readonly float tilt;
-
-      public CarInput(BaseCar.DriveMode driveMode, float tilt) {
-        this.driveMode = driveMode;
-        this.tilt = tilt;
-      }
-    }
-
-    public partial class Init {
-      public partial class LevelInit {
-        /// <summary>Achievement stars collected in the level.</summary>
-        public readonly IRxRef<int> achievementStars = RxRef.a(0);
-        /// <summary>Seconds played in the current level.</summary>
-        public float levelPlayTime;
-      }
-    }
-  }
-
   /// <summary>Loading overlay.</summary>
   public partial class LoadingCoverBinding : MonoBehaviour {
     public partial class Init {

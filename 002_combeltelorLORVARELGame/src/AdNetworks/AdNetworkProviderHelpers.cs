@@ -10,9 +10,8 @@ using static com.beltelor.LORVARELGame.AdNetworks.waterfall_controller;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   /// <summary>
-  /// Turns a network's load/show calls and its cache results into waterfall inits: Ad gives GotAd,
-  /// Expired gives AdExpired, Fail and NoFill give Failure. A fetch is answered at once, without
-  /// loading, when the ready check says the network already holds an ad.
+  /// Turns a network's load/show calls and cache results (Ad, Expired, else Failure) into waterfall inits;
+  /// a fetch is answered at once when the ready check says an ad is held.
   /// </summary>
   public abstract partial class AdNetworkProviderHelpers {
     public static ProviderData<A> createData<A>(A data) => new ProviderData<A>(data);

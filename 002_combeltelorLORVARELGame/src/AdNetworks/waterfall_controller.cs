@@ -62,11 +62,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     }
 
     /// <summary>
-    /// Fetches from the networks one at a time in config order: a failure or a fetch timeout moves on to
-    /// the next one; when all failed, it starts over after retryDelay. A retrieved ad stays taken (no
-    /// other is handed out) until it is consumed; then, or when a held ad expires, fetching starts again
-    /// from the first network. An ad from a network earlier in the order wins. Without a network ad,
-    /// retrieveAd asks the fallback.
+    /// Fetches one network at a time in config order (failure or timeout: next; all failed: again after
+    /// retryDelay); the earliest ready ad wins and stays taken until consumed; else the fallback.
     /// </summary>
     public partial class AdWaterfallController<A> : IAdWaterfallController<A> {
       public partial class Ad : AdWaterfallController.Ad {

@@ -126,9 +126,8 @@ namespace com.beltelor.LORVARELGame.Init {
     }
 
     /// <summary>
-    /// Waits (from startTime) until the immediate configs arrive, at most configFetchMaxTime(all are
-    /// cached). A config with no cache gets up to waitForBackgroundFetchForCaching more, so the next
-    /// start finds it cached.
+    /// Waits for the immediate configs, at most configFetchMaxTime(all cached) from startTime; an uncached
+    /// one gets up to waitForBackgroundFetchForCaching more.
     /// </summary>
     public IEnumerator waitForImmediateCfgEnumerator(
       Duration startTime, Fn<bool, Duration> configFetchMaxTime, LORVARELAnalytics analytics, ILog log

@@ -22,13 +22,13 @@ namespace DG.Tweening.Core {
 
 namespace DG.Tweening {
   public delegate void TweenCallback();
-  public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack, OutBounce }
-  public enum RotateMode { Fast, FastBeyond360 }
+  public enum Ease { Linear, OutQuad, InOutQuad, InBack, OutBounce }
+  public enum RotateMode { FastBeyond360 }
 
   // Autoplays on creation; advanced by EngineHost.step on scaled time (unscaled after SetUpdate(true)).
   // Time counts from creation: first the delay, then the duration; OnStart fires after the delay, OnComplete at the end.
   public abstract partial class Tween {
-    public TweenCallback onStart, onComplete;
+    internal TweenCallback onStart, onComplete;
     internal float duration, delay, position;
     internal bool isIndependentUpdate, playing = true, started, completed, killed, isFrom;
     internal Ease ease = Ease.OutQuad;
@@ -98,10 +98,8 @@ namespace DG.Tweening {
       const float s = 1.70158f;
       switch (e) {
         case Ease.Linear: return t;
-        case Ease.InQuad: return t * t;
         case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t);
         case Ease.InBack: return t * t * ((s + 1) * t - s);
-        case Ease.OutBack: t -= 1; return t * t * ((s + 1) * t + s) + 1;
         case Ease.OutBounce:
           if (t < 1 / 2.75f) return 7.5625f * t * t;
           if (t < 2 / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
@@ -122,15 +120,11 @@ namespace DG.Tweening {
     public static T From<T>(this T t) where T : Tweener { t.from(); return t; }
     public static Sequence Append(this Sequence s, Tween t) { s.lastAt = s.duration; s.insert(s.duration, t); return s; }
     public static Sequence Join(this Sequence s, Tween t) { s.insert(s.lastAt, t); return s; }
-    public static Sequence Insert(this Sequence s, float atPosition, Tween t) { s.insert(atPosition, t); return s; }
   }
 
   public static partial class TweenExtensions {
     public static T Play<T>(this T t) where T : Tween { t.playing = true; return t; }
     public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
-    public static void Kill(this Tween t, bool complete = false) { if (complete) t.goTo(float.PositiveInfinity); t.killed = true; }
-    public static bool IsActive(this Tween t) => !t.killed;
-    public static bool IsPlaying(this Tween t) => !t.killed && !t.completed && t.playing;
   }
 
   public static partial class ShortcutExtensions {
@@ -144,7 +138,7 @@ namespace DG.Tweening {
       DOTween.make(() => target.position, v => target.position = v, endValue, duration, target, lerp);
     public static Tweener DOMoveY(this Transform target, float endValue, float duration) =>
       DOTween.make(() => target.position.y, v => { var p = target.position; p.y = v; target.position = p; }, endValue, duration, target, lerp);
-    public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+    public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode) =>
       DOTween.make(() => target.eulerAngles, v => target.eulerAngles = v, endValue, duration, target, lerp);
     // Shakes the scale by punch and settles back on the start value.
     public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1) {

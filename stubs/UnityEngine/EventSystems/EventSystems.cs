@@ -6,21 +6,9 @@ namespace UnityEngine.EventSystems {
     protected virtual void OnRectTransformDimensionsChange() { }
   }
 
-  public partial class EventSystem : UIBehaviour {
-    public static EventSystem current { get; set; }
-  }
+  public partial class PointerEventData { }
 
-  public partial class BaseEventData {
-    public BaseEventData(EventSystem eventSystem) { }
-  }
-  public partial class PointerEventData : BaseEventData {
-    public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    public Vector2 position { get; set; }
-    public GameObject pointerPress { get; set; }
-  }
-
-  public interface IEventSystemHandler { }
-  public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-  public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-  public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+  public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+  public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
+  public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
 }

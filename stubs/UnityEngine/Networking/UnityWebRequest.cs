@@ -5,39 +5,31 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
   public partial class WWWForm {
     readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
     public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-    public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))));
+    internal byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))));
   }
 }
 
 namespace UnityEngine.Networking {
   public partial class DownloadHandler {
-    public byte[] data { get; internal set; }
+    internal byte[] data;
     public string text => data == null ? "" : Encoding.UTF8.GetString(data);
   }
 
-  public partial class UnityWebRequestAsyncOperation : AsyncOperation {
-    public UnityWebRequest webRequest { get; internal set; }
-  }
-
   // The answer arrives on the main thread at a frame (EngineHost.step). file:// URLs are read from disk.
-  public partial class UnityWebRequest : IDisposable {
+  public partial class UnityWebRequest {
     static readonly HttpClient http = new HttpClient();
+    readonly string url, method;
     byte[] body;
     string contentType;
 
-    public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-    public string url { get; set; }
-    public string method { get; set; }
-    public int timeout { get; set; }
-    public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-    public bool isDone { get; private set; }
+    UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+    public DownloadHandler downloadHandler { get; } = new DownloadHandler();
     public string error { get; private set; }
     public long responseCode { get; private set; }
     public bool isNetworkError { get; private set; }
@@ -47,18 +39,17 @@ namespace UnityEngine.Networking {
     public static UnityWebRequest Post(string uri, WWWForm formData) =>
       new UnityWebRequest(uri, "POST") { body = formData.data, contentType = "application/x-www-form-urlencoded" };
 
-    public UnityWebRequestAsyncOperation SendWebRequest() {
-      var op = new UnityWebRequestAsyncOperation { webRequest = this };
+    public AsyncOperation SendWebRequest() {
+      var op = new AsyncOperation();
       Task.Run(async () => {
         long code = 0; byte[] bytes = null; string err = null;
         try {
           var uri = new Uri(url);
           if (uri.IsFile) { bytes = File.ReadAllBytes(uri.LocalPath); code = 200; }
           else {
-            using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             using var req = new HttpRequestMessage(new HttpMethod(method), uri);
             if (body != null) { req.Content = new ByteArrayContent(body); req.Content.Headers.TryAddWithoutValidation("Content-Type", contentType); }
-            using var resp = await http.SendAsync(req, cts.Token);
+            using var resp = await http.SendAsync(req);
             code = (long)resp.StatusCode;
             bytes = await resp.Content.ReadAsByteArrayAsync();
             if (code >= 400) err = $"HTTP/1.1 {code} {resp.ReasonPhrase}";
@@ -72,13 +63,10 @@ namespace UnityEngine.Networking {
           downloadHandler.data = bytes;
           error = err;
           isNetworkError = err != null && code == 0;
-          isDone = true;
           op.finish();
         });
       });
       return op;
     }
-
-    public void Dispose() { }
   }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement {
   public partial struct Scene {
     internal Scene(string name) { this.name = name; }
     public string name { get; }
-    public bool IsValid() => name != null;
     public bool isLoaded => name != null && SceneManager.loaded.Contains(name);
     public GameObject[] GetRootGameObjects() { var n = name; return EngineHost.roots.Select(t => t.gameObject).Where(g => g.scene == n).ToArray(); }
   }
@@ -22,7 +21,6 @@ namespace UnityEngine.SceneManagement {
     internal static string active = "", building;
     static readonly List<(AsyncOperation op, Action work)> ops = new List<(AsyncOperation, Action)>();
 
-    public static Scene GetActiveScene() => new Scene(active);
     public static Scene GetSceneByName(string name) => loaded.Contains(name) ? new Scene(name) : default;
     public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { if (known(sceneName)) load(sceneName, mode); }
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) =>

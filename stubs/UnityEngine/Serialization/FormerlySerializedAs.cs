@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine.Serialization {
   [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
   public partial class FormerlySerializedAsAttribute : Attribute {
-    public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-    public string oldName { get; }
+    public FormerlySerializedAsAttribute(string oldName) { }
   }
 }

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI components (values are stored; nothing is drawn).
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
@@ -8,39 +7,23 @@ namespace UnityEngine.UI {
     public virtual Color color { get; set; } = Color.white;
     public RectTransform rectTransform => (RectTransform)transform;
   }
-  public abstract partial class MaskableGraphic : Graphic { }
-
-  public partial class Image : MaskableGraphic {
+  public partial class Image : Graphic {
     public Sprite sprite { get; set; }
   }
-  public partial class RawImage : MaskableGraphic {
+  public partial class RawImage : Graphic {
     public Texture texture { get; set; }
   }
-  public partial class Text : MaskableGraphic {
+  public partial class Text : Graphic {
     public virtual string text { get; set; } = "";
   }
 
-  public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler {
-    public bool interactable { get; set; } = true;
-    public virtual void OnPointerDown(PointerEventData eventData) { }
-    public virtual void OnPointerUp(PointerEventData eventData) { }
-  }
-
-  public partial class Button : Selectable, IPointerClickHandler {
-    public ButtonClickedEvent onClick = new ButtonClickedEvent();
-    public virtual void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
-    [System.Serializable] public partial class ButtonClickedEvent : UnityEvent { }
-  }
-
-  public partial class InputField : Selectable {
+  public partial class InputField : UIBehaviour {
     public string text { get; set; } = "";
   }
 
-  public partial class Slider : Selectable {
+  public partial class Slider : UIBehaviour {
     float _value;
-    public float minValue { get; set; }
-    public float maxValue { get; set; } = 1;
-    public float value { get => _value; set => _value = Mathf.Clamp(value, minValue, maxValue); }
+    public float value { get => _value; set => _value = Mathf.Clamp01(value); }
   }
 
   public abstract partial class BaseMeshEffect : UIBehaviour { }

@@ -25,15 +25,9 @@ namespace Code.Utils {
     }
   }
 
-  /// <summary>The water-splash and smoke prefabs that water and crashes spawn.</summary>
+  /// <summary>The water-splash and smoke prefabs; no water or crash effect uses them in this build.</summary>
   public static class WaterSplash {
-    public static Option<GameObject> splashPrefab { get; private set; }
-    public static Option<GameObject> smokePrefab { get; private set; }
-
-    public static void init(GameObject splashGo, GameObject smokeGo) {
-      splashPrefab = F.opt(splashGo);
-      smokePrefab = F.opt(smokeGo);
-    }
+    public static void init(GameObject splashGo, GameObject smokeGo) { }
   }
 
   /// <summary>A debug-console section about the screen size textures are made for.</summary>
@@ -45,9 +39,7 @@ namespace Code.Utils {
       };
     }
   }
-}
 
-namespace Code.Utils {
   /// <summary>Geocoding on the device: the country of the device's locale.</summary>
   public static class LocalGeocoding {
     public static Future<Option<GeocodeResult>> geocode() {

@@ -1,4 +1,5 @@
 using Assets.Code.Models;
+using Assets.Code.Screens.enums;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace Assets.Code.Screens.Events {
@@ -8,6 +9,12 @@ namespace Assets.Code.Screens.Events {
   public sealed class ScreenEventChangeToScreen : ScreenEvent {
     public readonly IUsableScreen screen;
     public ScreenEventChangeToScreen(IUsableScreen screen) { this.screen = screen; }
+  }
+
+  /// <summary>Opens the screen joined under that name.</summary>
+  public sealed class ScreenEventOpenScreen : ScreenEvent {
+    public readonly ScreensEnum screen;
+    public ScreenEventOpenScreen(ScreensEnum screen) { this.screen = screen; }
   }
 
   public sealed class ScreenEventBackClicked : ScreenEvent {

@@ -192,13 +192,8 @@ namespace Assets.Code.Screens.Forwarded {
         }
     }
 
-    public abstract partial class LevelFinishedScreenAdvanced : LevelFinishedScreen {
-        public new abstract partial class Init : LevelFinishedScreen.Init {
-            protected Init(
-                LevelFinishedScreenAdvanced backing, IObserver<ScreenEvent> eventStream, WorldBinding world,
-                Future<LORVARELAds> adsF
-            ) : base(backing, eventStream, world, adsF) {}
-
+    public static class LevelFinishedScreenAdvanced {
+        public static class Init {
             /// <summary>"m:ss", or "m:ss.ff" when precise.</summary>
             public static string timeFormat(float seconds, bool precise) {
                 var t = TimeSpan.FromSeconds(seconds);

@@ -67,9 +67,12 @@ namespace Code.Init {
 }
 
 namespace Assets.Code {
-  public partial class RateUsBinding {
+  /// <summary>The rate-us dialog; hidden until asked for.</summary>
+  public partial class RateUsBinding : MonoBehaviour {
     public UIClickForwarder rate, later;
     bool joined;
+
+    public void init() => gameObject.SetActive(false);
 
     /// <summary>Opens the dialog unless the player has rated: rate opens the store page, later closes it.</summary>
     public void show() {

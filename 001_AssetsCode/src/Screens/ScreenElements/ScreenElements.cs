@@ -18,14 +18,11 @@ namespace Assets.Code.Screens.ScreenElements {
   /// <summary>A level's button, named level1, level2... and showing its number; a tap gives its level.</summary>
   public partial class LevelButton : MonoBehaviour, IPointerClickHandler {
     public Text number;
-    WorldModel world;
     LevelId level;
     readonly Subject<LevelId> _click = new Subject<LevelId>();
     public IObservable<LevelId> click => _click;
 
-    /// <summary>world can be null.</summary>
     public void setWorld(WorldModel world, LevelId level) {
-      this.world = world;
       this.level = level;
       name = "level" + (level.index + 1);
       number.text = (level.index + 1).ToString();
