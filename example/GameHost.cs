@@ -16,7 +16,7 @@ using UnityEngine.UI;
 namespace Example {
   /// <summary>
   /// Unity's part: builds the loader and main scenes, steps frames and works the touch screen from text
-  /// lines: "click PATH", "type PATH TEXT", "press PATH", "release PATH", "frames N", "back" (the device's back key; PATH is a GameObject path such as Loader/ageGate/confirm).
+  /// lines: "click PATH [X Y]", "type PATH TEXT", "press PATH [X Y]", "release PATH", "frames N", "back" (the device's back key; PATH is a GameObject path such as Loader/ageGate/confirm).
   /// </summary>
   public partial class GameHost {
     /// <summary>Frames run after the start and after each click (one second).</summary>
@@ -108,12 +108,17 @@ namespace Example {
       if (line.Trim() == "back") { Input.setKey(KeyCode.Escape, true); EngineHost.step(SETTLE_FRAMES); Input.setKey(KeyCode.Escape, false); return; }
       var go = words.Length > 1 ? EngineHost.find(words[1]) : null;
       var input = go ? go.GetComponent<InputField>() : null;
+      // click and press put the pointer on the GameObject's screen position, or on the screen point X Y after the path.
+      var xy = words.Length > 2 ? words[2].Split(' ') : null;
+      var pointer = words.Length == 2 || xy?.Length == 2 && float.TryParse(xy[0], out _) && float.TryParse(xy[1], out _);
+      if ((words[0] == "click" || words[0] == "press") && pointer && go)
+        Input.mousePosition = words.Length == 2 ? go.transform.position : new Vector3(float.Parse(xy[0]), float.Parse(xy[1]), 0);
       if (words.Length > 1 && !go) Console.WriteLine($"No GameObject at {words[1]}");
-      else if (words[0] == "click" && words.Length == 2) { EngineHost.click(go); EngineHost.step(SETTLE_FRAMES); }
+      else if (words[0] == "click" && pointer) { EngineHost.click(go); EngineHost.step(SETTLE_FRAMES); }
       else if (words[0] == "type" && input) input.text = words.Length > 2 ? words[2] : "";
-      else if (words[0] == "press" && words.Length == 2) EngineHost.pointerDown(go);
+      else if (words[0] == "press" && pointer) EngineHost.pointerDown(go);
       else if (words[0] == "release" && words.Length == 2) EngineHost.pointerUp(go);
-      else Console.WriteLine($"Unknown line: {line} (use: click PATH, type PATH TEXT, press PATH, release PATH, frames N, back)");
+      else Console.WriteLine($"Unknown line: {line} (use: click PATH [X Y], type PATH TEXT, press PATH [X Y], release PATH, frames N, back)");
     }
   }
 }

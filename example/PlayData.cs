@@ -29,7 +29,8 @@ namespace Example {
     static WorldBinding.Achievment ach(WorldBinding.AchievementType type, int value) => new WorldBinding.Achievment { type = type, value = value };
 
     /// <summary>
-    /// Gives a world its car, play UI and three levels (finish at 20, 30, 40; a star at x 8; the boat's levels give 3 health);
+    /// Gives a world its car, play UI and three levels (finish at 20, 30, 40; a star at x 8; the boat's levels give 3 health;
+    /// three rivals at 16, 8 and 6 units a second);
     /// the prefabs sit under an inactive "prefabs" child of the world.
     /// </summary>
     public static void setUpPlay(Main main, WorldBinding world, PlayKind kind) {
@@ -42,7 +43,8 @@ namespace Example {
       world.car = car(prefabs, kind);
       world.playUI = playUI(prefabs, kind);
       world.levels = Enumerable.Range(0, 3).Select(i => new WorldBinding.Level {
-        finishX = 20 + 10 * i, stars = new[] { new Vector2(8, 0) }, startingHealth = kind == PlayKind.Boat ? 3u : 0,
+        finishX = 20 + 10 * i, rivalTimes = new[] { 16f, 8f, 6f }.Select(speed => (20 + 10 * i) / speed).ToArray(),
+        stars = new[] { new Vector2(8, 0) }, startingHealth = kind == PlayKind.Boat ? 3u : 0,
         achievements = new WorldBinding.LevelAchievments { achievement1 = achievements[i][0], achievement2 = achievements[i][1] },
         content = content(prefabs, kind, i)
       }).ToArray();

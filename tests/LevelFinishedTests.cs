@@ -114,18 +114,21 @@ namespace Tests {
     }
 
     [Fact]
-    public void rcVariantPaysCoinsForAWinAndNothingForALoss() {
+    public void rcVariantPaysCoinsForAWinByItsPlaceAmongTheRivalsAndNothingForALoss() {
       start(rc: true);
       playLevelToItsEnd(true);
-      Assert.Equal(100, coins);
-      Assert.Equal("+100", text("coinsText"));
+      // Level 1 is won in about 2.4 s; its rivals finish in 1.25, 2.5 and 3.3 s. Second place pays 3/2 of 100.
+      var box = EngineHost.find("Main/levelFinished/winningBoxRc").GetComponent<WinningBoxRc>();
+      Assert.Equal(("2", true), (box.placeText.text, box.placeTrophy.enabled));
+      Assert.Equal(150, coins);
+      Assert.Equal("+150", text("coinsText"));
       Assert.Equal(new[] { "wonGO/continueOnWin" }, visible);
       host.run("click Main/levelFinished/watchAdForMoreCoins");
-      Assert.Equal((200, "+200"), (coins, text("coinsText")));
+      Assert.Equal((300, "+300"), (coins, text("coinsText")));
       host.run("click Main/levelFinished/wonGO/continueOnWin");
 
       playLevelToItsEnd(false);
-      Assert.Equal(200, coins);
+      Assert.Equal(300, coins);
       Assert.False(go("coinsWon").activeSelf);
       Assert.Equal(new[] { "lostGO/homeOnLose", "lostGO/restartOnLose" }, visible);
     }
@@ -165,6 +168,15 @@ namespace Tests {
       end(false, first: true);
       host.run("click Main/levelFinished/lostGO/continueOnLose");
       Assert.Equal("Level Select", screen);
+    }
+
+    [Fact]
+    public void backAfterContinueGoesToWorldSelect() {
+      start();
+      playLevelToItsEnd(true);
+      host.run("click Main/levelFinished/wonGO/continueOnWin");
+      host.run("back");
+      Assert.Equal("World Select", screen);
     }
 
     [Fact]

@@ -132,6 +132,26 @@ namespace Tests {
     }
 
     [Fact]
+    public void homeOnThePausePanelOfTheMotorbikeResumesAndShowsStart() {
+      var host = play("moto");
+      host.run("click Main/play/AdvancedPlayUI(Clone)/pauseButton");
+      host.run("click Main/play/pausePanel/home");
+      Assert.Equal(1, Time.timeScale);
+      Assert.True(EngineHost.find("Main/startScreen").activeSelf);
+    }
+
+    [Fact]
+    public void gasPushesAgainAfterTheCarRolledBackFasterThanItsMaxSpeed() {
+      play("fire");
+      EngineHost.pointerDown(at("FirefighterPlayUI(Clone)/brake"));
+      EngineHost.step(120);
+      EngineHost.pointerUp(at("FirefighterPlayUI(Clone)/brake"));
+      EngineHost.pointerDown(at("FirefighterPlayUI(Clone)/gas"));
+      EngineHost.step(600);
+      Assert.True(ended.data.won);
+    }
+
+    [Fact]
     public void achievementsFollowTheStarAndTheTimeAfterTheFinish() {
       play("moto");
       Assert.Equal(("0:30", ""), (text("AdvancedPlayUI(Clone)/achievement1/text"), text("AdvancedPlayUI(Clone)/achievement2/text")));
@@ -225,14 +245,12 @@ namespace Tests {
 
     [Fact]
     public void holdingTheZoneMinesTakenCellsAndPlacesBlocksOnlyWhenPaidAndClearOfTheCar() {
-      play("blocks");
-      var zone = at("MinecraftPlayUI(Clone)/blockPlacementZone");
-      // Screen point of a cell's centre: the level camera at the origin shows 72 pixels a unit.
+      var host = play("blocks");
+      // Pressed at the screen point of a cell's centre: the level camera at the origin shows 72 pixels a unit.
       void hold(int x, int frames = 45) {
-        Input.mousePosition = new Vector3(640 + 72 * (x + 0.5f), 360 + 36, 0);
-        EngineHost.pointerDown(zone);
-        EngineHost.step(frames);
-        EngineHost.pointerUp(zone);
+        host.run($"press Main/play/MinecraftPlayUI(Clone)/blockPlacementZone {640 + 72 * (x + 0.5f)} 396");
+        host.run($"frames {frames}");
+        host.run("release Main/play/MinecraftPlayUI(Clone)/blockPlacementZone");
         EngineHost.step();
       }
       bool taken(int x) => Object.FindObjectsOfType<Block>().Any(b => Mathf.FloorToInt(b.transform.position.x) == x);

@@ -24,7 +24,7 @@ namespace Assets.Code {
     public override void updatePhysicsInner(DriveMode driveMode, float tilt, bool wheelsInAir) {
       _tilt.value = tilt;
       // Negative torque spins a wheel clockwise, which rolls it to the right (forward).
-      if (driveMode == DriveMode.AccelerateForward && body.velocity.magnitude < calculatedMaxSpeed) {
+      if (driveMode == DriveMode.AccelerateForward && forwardSpeed < calculatedMaxSpeed) {
         leftWheel.AddTorque(-motorTorque);
         push(motorForce);
       } else if (driveMode == DriveMode.AccelerateBackward) {

@@ -79,6 +79,8 @@ namespace Assets.Code {
 
     /// <summary>Pushes the body along its heading (with no physics engine, the wheels don't roll it).</summary>
     protected void push(float force) => body.AddForce(body.transform.TransformDirection(Vector3.right) * force);
+    /// <summary>The body's speed along its heading (negative while it rolls backward).</summary>
+    protected float forwardSpeed => Vector2.Dot(body.velocity, body.transform.TransformDirection(Vector3.right));
 
     /// <summary>Tilt input (-1..1) as torque; limitSpeed stops at maxTiltSpeed (degrees/s), scaleByMass scales by mass.</summary>
     protected void handleTilt(

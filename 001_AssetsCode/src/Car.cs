@@ -6,7 +6,7 @@ namespace Assets.Code {
     [SerializeField] float motorForce = 30f, brakeForce = 15f;
 
     public override void updatePhysicsInner(DriveMode driveMode, float tilt, bool wheelsInAir) {
-      if (driveMode == DriveMode.AccelerateForward && body.velocity.magnitude < calculatedMaxSpeed) push(motorForce);
+      if (driveMode == DriveMode.AccelerateForward && forwardSpeed < calculatedMaxSpeed) push(motorForce);
       else if (driveMode == DriveMode.AccelerateBackward) push(-brakeForce);
       handleTilt(tilt, tiltStrength, maxTiltSpeed, body, true, false);
     }

@@ -14,11 +14,13 @@ namespace Assets.Code {
 
     /// <summary>
     /// Won when the car's body reaches finishX; a star is collected when a car collider's bounds hold it;
-    /// startingHealth 0 gives no health; content (blocks, fires) is spawned with the level when set.
+    /// startingHealth 0 gives no health; content (blocks, fires) is spawned with the level when set. A won level's place is
+    /// 1 + the rivals' finish times (seconds) under the player's; a level with no rival times gives no place.
     /// </summary>
     [Serializable]
     public class Level {
       public float finishX;
+      public float[] rivalTimes;
       public Vector2[] stars;
       public uint startingHealth;
       public LevelAchievments achievements;

@@ -134,10 +134,12 @@ namespace Assets.Code.Screens {
       void end(bool won) {
         running = false;
         if (won) playUI.completedLevel(level.levelPlayTime);
+        var place = won && levelData.rivalTimes?.Length > 0
+          ? new FinishPlace(1 + levelData.rivalTimes.Count(t => t < level.levelPlayTime)).some() : F.none<FinishPlace>();
         var firstPlay = PlayerPrefs.GetInt(FIRST_PLAY_DONE, 0) == 0;
         PlayerPrefs.SetInt(FIRST_PLAY_DONE, 1);
         events.push(new ScreenEventLevelEnded(
-          world, levelId, new LevelCompletedData(won, F.none<FinishPlace>(), level.levelPlayTime, level.achievementStars.value),
+          world, levelId, new LevelCompletedData(won, place, level.levelPlayTime, level.achievementStars.value),
           playUI is AdvancedPlayUI.Init ? new AdvancedLevelResult().some() : F.none<AdvancedLevelResult>(), firstPlay
         ));
       }
@@ -145,6 +147,7 @@ namespace Assets.Code.Screens {
       /// <summary>Clears the level away (car, play UI, content, placed blocks).</summary>
       public void Dispose() {
         running = false;
+        playUI?.resume(animate: false);
         (playUI as IDisposable)?.Dispose();
         playUI = null;
         foreach (var block in Block.live.ToArray()) Destroy(block.gameObject);

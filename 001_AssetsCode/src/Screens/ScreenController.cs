@@ -49,7 +49,8 @@ namespace Assets.Code.Screens {
           break;
         case ScreenEventPlayLevel p:
           if (screens.TryGetValue(ScreensEnum.Play, out var play)) ((PlayScreen.Init) play).prepare(p.world, p.level);
-          open(ScreensEnum.Play);
+          // Started from the level-finished screen, the level leaves back to the screen that started the first one.
+          open(ScreensEnum.Play, !current.exists(s => s is Forwarded.LevelFinishedScreenBase.Init));
           break;
         case ScreenEventBackClicked _:
           if (!ignoreBackClicks() && history.Count > 0) show(history.Pop(), false);

@@ -34,9 +34,13 @@ namespace Assets.Code.Screens {
         case ScreenEventNextLevelClicked _ when lastLevel.exists(l => l.level.index + 1 < l.world.binding.levels.Length):
           playLevel(1);
           return true;
-        // After the last level, and after a first play, the world's level select.
+        // After the last level, and after a first play, the world's level select; the one that started the level leaves
+        // the back history, so back goes where it went from there.
         case ScreenEventNextLevelClicked _:
-        case ScreenEventContinueClicked _: open(ScreensEnum.LevelSelect, false); return true;
+        case ScreenEventContinueClicked _:
+          if (history.Count > 0 && screens.TryGetValue(ScreensEnum.LevelSelect, out var select) && history.Peek() == select) history.Pop();
+          open(ScreensEnum.LevelSelect, false);
+          return true;
         default: return false;
       }
     }

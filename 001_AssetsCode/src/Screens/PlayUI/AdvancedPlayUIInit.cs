@@ -84,8 +84,6 @@ namespace Assets.Code.Screens.PlayUI {
           null,
           () => _pauseState.value == PauseState.PAUSED
         );
-        // PlayUI.Init subscribed resume to the replaced button; the new one resumes too.
-        _home.onClick.subscribeWhileAlive(backing.gameObject, _ => resume(animate: false));
 
         var accelerateButton = new PlayUIButton(backing,
           new[] { backing.rightButton.gameObject, backing.rightButton2.gameObject },

@@ -118,8 +118,9 @@ namespace Assets.Code.Screens.PlayUI {
           })
           .subscribeWhileAlive(backing.gameObject, _ => resume(animate: true));
 
-        // Restart and home leave the screen at once, so they resume without the animation.
-        restart.onClick.join(_home.onClick)
+        // Restart and home leave the screen at once, so they resume without the animation. Home
+        // resumes when the play screen is left (PlayScreen.Init.Dispose), after the screen has heard it.
+        restart.onClick
           .subscribeWhileAlive(backing.gameObject, _ => resume(animate: false));
 
         foreach (var tricks in backing.tricksBindingOpt.value) {
@@ -256,7 +257,7 @@ namespace Assets.Code.Screens.PlayUI {
         }
       }
 
-      protected void resume(bool animate) {
+      public void resume(bool animate) {
         // Resuming while already playing does nothing, so a stray close or resume event cannot
         // restart time or replay the animation.
         if (_pauseState.value == PauseState.PAUSED) {
