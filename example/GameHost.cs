@@ -8,6 +8,7 @@ using Assets.Code.Screens.LevelFinish;
 using Code.Init;
 using com.beltelor.LORVARELGame.Android;
 using com.beltelor.LORVARELGame.FallbackAds;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -105,6 +106,7 @@ namespace Example {
       var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
       if (words.Length == 0) return;
       if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out var n)) { EngineHost.step(n); return; }
+      if (words[0] == "console") { console(words.Length > 1 ? words[1] : null); return; }
       if (line.Trim() == "back") { Input.setKey(KeyCode.Escape, true); EngineHost.step(SETTLE_FRAMES); Input.setKey(KeyCode.Escape, false); return; }
       var go = words.Length > 1 ? EngineHost.find(words[1]) : null;
       var input = go ? go.GetComponent<InputField>() : null;
@@ -114,6 +116,24 @@ namespace Example {
       else if (words[0] == "press" && words.Length == 2) EngineHost.pointerDown(go);
       else if (words[0] == "release" && words.Length == 2) EngineHost.pointerUp(go);
       else Console.WriteLine($"Unknown line: {line} (use: click PATH, type PATH TEXT, press PATH, release PATH, frames N, back)");
+    }
+
+    /// <summary>
+    /// "console" opens the debug console and lists its commands, numbered as its window lists them; "console N" runs
+    /// command N, as a tap on it there, and prints what it shows, then runs 60 frames.
+    /// </summary>
+    static void console(string number) {
+      var commands = DConsole.instance.commands;
+      if (number == null) {
+        DConsole.instance.show();
+        for (var i = 0; i < commands.Count; i++) Console.WriteLine($"{i + 1}. {commands[i]}");
+      }
+      else if (!int.TryParse(number, out var n) || n < 1 || n > commands.Count) Console.WriteLine($"No console command {number}");
+      else {
+        var c = commands[n - 1];
+        Console.WriteLine(c.canRun ? $"{c}: {c.run() ?? "done"}" : $"{c}: can't run now");
+        EngineHost.step(SETTLE_FRAMES);
+      }
     }
   }
 }

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Overlay = com.beltelor.LORVARELGame.InfoOverlay.InfoOverlay;
 
 namespace Tests {
   public class StartTests : IDisposable {
@@ -81,6 +83,15 @@ namespace Tests {
       Assert.True(onStartScreen);
       Assert.True(logged("playerAge=Some(Age(0))"));
       Assert.True(logged("Data monetization disabled"));
+    }
+
+    [Fact]
+    public void theConsoleOpensInTheRunningGameAndShowsABanner() {
+      var host = start();
+      host.run("console");
+      host.run($"console {DConsole.instance.commands.Select(c => c.ToString()).ToList().IndexOf("Default/Show banner") + 1}");
+      // The overlay shows bannerShowing: the network's number and "b".
+      Assert.Equal($"{(ushort) AdNetwork.Smaato}b", Overlay.instance.text.get);
     }
 
     [Theory]
