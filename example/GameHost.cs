@@ -30,6 +30,8 @@ namespace Example {
       var host = new GameHost();
       host.start();
       for (string line; (line = Console.ReadLine()) != null;) host.run(line);
+      // The end of input quits the app, as on the device: the process ends, whatever threads (an ad network's) still run.
+      Environment.Exit(0);
     }
 
     public static void setDefault(string name, string value) {
@@ -45,8 +47,6 @@ namespace Example {
       EngineHost.registerScene(SRScenes.Loader.name, buildLoader);
       EngineHost.registerScene(MAIN_SCENE, () => {
         var main = EngineHost.create<Main>(MAIN_SCENE);
-        // As in the game, the main scene's root outlives later scene loads (the mini-games load theirs in Single mode and come back).
-        UnityEngine.Object.DontDestroyOnLoad(main.gameObject);
         setUpWorlds(main);
         setUpMiniGames(main);
         setUpLevelFinished(main);

@@ -131,6 +131,13 @@ namespace Tests {
     }
 
     [Fact]
+    public void buyAllAsksTheStoreAndUnpaidKeepsTheLocks() {
+      menu().run("click Main/miniGames/buyAllButton");
+      Assert.Contains(log, l => l.Contains("MiniGames: SubscriptionIAP(all_content) not paid"));
+      Assert.True(locked("Main/miniGames/matchShapes"));
+    }
+
+    [Fact]
     public void aLockedGameRunsOnlyWhenItsVideoIsWatchedAndClicksWaitForALoad() {
       AndroidDevice.registerJavaClass("com.beltelor.aerserv_wrapper.AerservInterstitial", typeof(SilentAerserv));
       var host = menu(rewarded: "\"Aerserv\"");

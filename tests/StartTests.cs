@@ -97,6 +97,17 @@ namespace Tests {
       Assert.True(logged(message));
     }
 
+    [Fact]
+    public void withInitAtTheFirstLevelLoadTheAdsStartThereAndNotBefore() {
+      Environment.SetEnvironmentVariable("LORVAREL_CONFIG_GAME_COMMON", file("{\"game\": {\"init\": {\"initLORVARELConfigAtNthLevelLoad\": 1}}}"));
+      var host = start();
+      host.run("click Main/startScreen/play");
+      host.run("click Main/worldSelect/moto");
+      Assert.False(logged("Ads: Lorvarel"));
+      host.run("click Main/levelSelect/grid/carousel/page1/level1");
+      Assert.True(logged("Ads: LorvarelAdsImpl"));
+    }
+
     [Theory]
     [InlineData("Moto", "AdvancedMotoGameConfig")]
     [InlineData("Ponies", "PonyGameConfig")]

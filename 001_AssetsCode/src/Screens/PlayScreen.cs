@@ -55,6 +55,9 @@ namespace Assets.Code.Screens {
       BaseCar car;
       PlayUI.PlayUI.Init playUI;
       LevelInit level;
+      readonly Subject<Unit> _levelLoaded = new Subject<Unit>();
+      /// <summary>Each level the screen loads (a start or a restart).</summary>
+      public IObservable<Unit> levelLoaded => _levelLoaded;
 
       public Init(PlayScreen backing, IObserver<ScreenEvent> events) : base(ScreensEnum.Play) {
         this.backing = backing;
@@ -114,6 +117,7 @@ namespace Assets.Code.Screens {
         playUI.restart.onClick.subscribeWhileAlive(ui.gameObject, _ => startLevel());
         playUI.home.onClick.subscribeWhileAlive(ui.gameObject, _ => events.push(ScreenEventHomeClicked.instance));
         running = true;
+        _levelLoaded.push(F.unit);
       }
 
       /// <summary>One physics step: the play UI's input drives the car, then the time, the stars and the end.</summary>

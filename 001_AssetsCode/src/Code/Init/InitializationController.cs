@@ -70,17 +70,29 @@ namespace Code.Init {
       // Screens: a binding field on Main and one line here each.
       screens.add(new StartScreenBinding.Init(main.startScreen, events));
       var coins = new GameCoinsModel();
-      screens.add(new PlayScreen.Init(main.play, events));
+      var play = new PlayScreen.Init(main.play, events);
+      screens.add(play);
+      // Unless the loader started it (0), the LORVARELConfig subsystem starts at the Nth level load of this run.
+      var levelLoads = 0;
+      play.levelLoaded.subscribe(_ => {
+        if (++levelLoads == parseConfigsStage.immediateConfigs.gameCommon.init.initLORVARELConfigAtNthLevelLoad) lorvarelCfg.tryInit();
+      });
       var worlds = new Worlds(main.worlds, store, allContent);
       screens.add(levelFinished(main, events, parseConfigsStage, analytics, coins, adsF, worlds.selected.value));
       screens.add(new WorldSelectBinding.Init(main.worldSelect, worlds, events));
       screens.add(new LevelSelectBinding.Init(main.levelSelect, worlds, events, log));
       screens.add(new WorldUnlock(main.worldUnlock, worlds, coins, adsF, analytics, events, log));
-      screens.add(new MiniGamesScreen.Init(
+      // The mini-games load their scenes in Single mode; Main outlives those loads.
+      UnityEngine.Object.DontDestroyOnLoad(main.gameObject);
+      var miniGames = new MiniGamesScreen.Init(
         main.miniGames, loading, main.cars.ToImmutableList().toNonEmpty().get, events, canvasCamera, dialogFactory,
         parseConfigsStage.immediateConfigs.gameCommon.miniGames, adsF, store.isPurchased(allContent),
         adsF.toRxVal().flatMap(ads => ads.fold(RxVal.cached(false), a => a.bannerShowing.map(b => b.isSome))).toRxVal(false)
+      );
+      miniGames.buyAllContent.onClick.subscribe(_ => store.buy(allContent).onComplete(paid =>
+        log.info($"MiniGames: {allContent} {(paid ? "paid" : "not paid")}")
       ));
+      screens.add(miniGames);
 
       screenDataP.complete(() => screens.screenInfo);
       onInitializationFinishedP.complete(() => screens.open(ScreensEnum.Start));
