@@ -7,6 +7,7 @@ using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.LevelFinish;
+using Assets.modules.legacy_block_bar;
 using com.beltelor.LORVARELLib.Components.animations;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
@@ -165,6 +166,21 @@ namespace Tests {
       end(false, first: true);
       host.run("click Main/levelFinished/lostGO/continueOnLose");
       Assert.Equal("Level Select", screen);
+    }
+
+    [Fact]
+    public void everyLevelStartUsesFuelAndAWatchedRefillVideoFillsTheTank() {
+      start();
+      for (var i = 0; i < 6; i++) {
+        end(false);
+        host.run("click Main/levelFinished/lostGO/restartOnLose");
+      }
+      Assert.Equal((5, 1, "Level Select"), (log.Count(l => l == "LevelSelect: moto Level#0: playing"), log.Count(l => l == "LevelSelect: moto Level#0: no fuel"), screen));
+      host.run("click Main/levelSelect/grid/carousel/page1/level1");
+      Assert.Equal((2, "Level Select"), (log.Count(l => l == "LevelSelect: moto Level#0: no fuel"), screen));
+      host.run("click Main/levelSelect/fuel/refillButton");
+      Assert.Contains("LevelSelect: refill video watched", log);
+      Assert.Equal(5u, EngineHost.find("Main/levelSelect/fuel/bar").GetComponent<BlockBar>().activeActions);
     }
 
     [Fact]

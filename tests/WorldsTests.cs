@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.Code;
 using Assets.Code.Models;
@@ -10,6 +11,7 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Purchases;
 using com.beltelor.LORVARELGame.tlpiab;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
 using Example;
@@ -56,7 +58,7 @@ namespace Tests {
 
     public void Dispose() {
       Application.logMessageReceived -= onLog;
-      Environment.SetEnvironmentVariable("GAME_TESTING_SHORTCUTS", null);
+      foreach (var setting in new[] { "GAME_TESTING_SHORTCUTS", "UNITY_PLAYERPREFS" }) Environment.SetEnvironmentVariable(setting, null);
       AndroidDevice.reset();
       EngineHost.reset();
     }
@@ -96,6 +98,25 @@ namespace Tests {
       Assert.Contains("LevelSelect: moto Level#2: playing", log);
       Assert.Equal(4u, bar("Main/levelSelect/fuel/bar").activeActions);
       Assert.True(at("Main/levelSelect/fuel/refillButton").activeSelf);
+    }
+
+    [Fact]
+    public void aNewStartHasTheFuelLeftPlusWhatTheClockRefilledSince() {
+      var prefs = Path.Combine(Path.GetTempPath(), $"worlds-tests-{Guid.NewGuid()}.json");
+      Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", prefs);
+      EngineHost.reset();
+      var host = worldSelect();
+      foreach (var line in new[] { "click Main/worldSelect/fire", "click Main/levelSelect/grid/carousel/page1/level1", "back",
+        "click Main/play/pausePanel/home", "click Main/startScreen/play", "click Main/worldSelect/fire", "click Main/levelSelect/grid/carousel/page1/level1" })
+        host.run(line);
+      PrefVal.player.dateTime("fuel_last_refill", DateTime.Now).value -= TimeSpan.FromMinutes(10);
+      EngineHost.reset();
+      host = new GameHost();
+      host.start();
+      host.run("click Main/startScreen/play");
+      host.run("click Main/worldSelect/fire");
+      Assert.Equal(4u, bar("Main/levelSelect/fuel/bar").activeActions);
+      File.Delete(prefs);
     }
 
     [Fact]

@@ -32,43 +32,49 @@ namespace Assets.Code.Models {
     }
   }
 
-  /// <summary>Fuel of the advanced game: one unit comes back every refillEvery up to maxFuel.</summary>
+  /// <summary>
+  /// Fuel of the advanced game: one unit comes back every refillEvery up to maxFuel. The fuel and the time its next unit
+  /// counts from are kept in the player prefs, so a new start has what was left plus what the clock refilled since.
+  /// </summary>
   public partial class AdvancedGameModel {
     public readonly int maxFuel;
     readonly TimeSpan refillEvery;
     readonly IRxRef<uint> _currentFuel;
-    DateTime refillFrom;
+    readonly PrefVal<DateTime> refillFrom = PrefVal.player.dateTime("fuel_last_refill", DateTime.Now);
     public IRxVal<uint> currentFuel { get { refill(); return _currentFuel; } }
 
     public AdvancedGameModel(int maxFuel, TimeSpan refillEvery) {
       this.maxFuel = maxFuel;
       this.refillEvery = refillEvery;
-      _currentFuel = RxRef.a((uint) maxFuel);
-      refillFrom = DateTime.Now;
+      var fuel = PrefVal.player.integer("fuel", maxFuel);
+      _currentFuel = RxRef.a((uint) fuel.value);
+      _currentFuel.subscribe(f => fuel.value = (int) f);
     }
 
     void refill() {
-      var now = DateTime.Now;
-      if (_currentFuel.value >= maxFuel) { refillFrom = now; return; }
-      while (_currentFuel.value < maxFuel && now - refillFrom >= refillEvery) {
+      while (_currentFuel.value < maxFuel && DateTime.Now - refillFrom.value >= refillEvery) {
         _currentFuel.value++;
-        refillFrom += refillEvery;
+        refillFrom.value += refillEvery;
       }
     }
 
     /// <summary>Time until the next fuel unit; zero when full.</summary>
     public TimeSpan timeTillRefill() {
       refill();
-      return _currentFuel.value >= maxFuel ? TimeSpan.Zero : refillFrom + refillEvery - DateTime.Now;
+      return _currentFuel.value >= maxFuel ? TimeSpan.Zero : refillFrom.value + refillEvery - DateTime.Now;
     }
 
-    /// <summary>Uses one unit of fuel; false when the tank is empty.</summary>
+    /// <summary>Uses one unit of fuel (from a full tank the refill clock starts now); false when the tank is empty.</summary>
     public bool tryUse() {
       refill();
       if (_currentFuel.value == 0) return false;
+      if (_currentFuel.value >= maxFuel) refillFrom.value = DateTime.Now;
       _currentFuel.value--;
       return true;
     }
+
+    /// <summary>Fills the tank (a watched rewarded video).</summary>
+    public void fill() => _currentFuel.value = (uint) maxFuel;
   }
 
   /// <summary>The player's coins, kept in PlayerPrefs.</summary>

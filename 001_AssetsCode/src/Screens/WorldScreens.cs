@@ -40,24 +40,42 @@ namespace Assets.Code.Screens {
 
   /// <summary>
   /// The selected world's level select: its elements (children) get the fuel once and the world on each entry; a level
-  /// button uses a unit of fuel and plays the level (nothing while the tank is empty).
+  /// button uses a unit of fuel and plays the level (nothing while the tank is empty); the refill button shows a rewarded
+  /// video, and one watched to the end fills the tank.
   /// </summary>
   public partial class LevelSelectBinding : ScreenBehaviour {
     public partial class Init : DefaultScreen {
       readonly LevelSelectBinding backing;
       readonly Worlds worlds;
+      readonly IObserver<ScreenEvent> events;
+      readonly ILog log;
 
-      public Init(LevelSelectBinding backing, Worlds worlds, IObserver<ScreenEvent> events, ILog log) : base(ScreensEnum.LevelSelect) {
+      public Init(
+        LevelSelectBinding backing, Worlds worlds, Future<LORVARELAds> adsF, IObserver<ScreenEvent> events, ILog log
+      ) : base(ScreensEnum.LevelSelect) {
         this.backing = backing;
         this.worlds = worlds;
+        this.events = events;
+        this.log = log;
         foreach (var element in backing.GetComponentsInChildren<IAdvancedScreenElement>(true)) element.initAdvanced(worlds.fuel);
         foreach (var panel in backing.GetComponentsInChildren<LevelSelectPanelBase>(true))
-          panel.levelButtonClick.subscribe(level => {
-            var world = worlds.selected.value;
-            var fuel = worlds.fuel.tryUse();
-            log.info($"LevelSelect: {world.binding.name} {level}: {(fuel ? "playing" : "no fuel")}");
-            if (fuel) events.push(new ScreenEventPlayLevel(world, level));
-          });
+          panel.levelButtonClick.subscribe(level => play(worlds.selected.value, level));
+        foreach (var fuel in backing.GetComponentsInChildren<WorldFuel>(true))
+          fuel.refillClick.subscribe(_ =>
+            adsF.value.flatMap(ads => ads.showRewarded(this.analyticsScreenName()).map(result => result.videoWatched))
+              .getOrElse(Future.successful(false)).onComplete(watched => {
+                log.info($"LevelSelect: refill video {(watched ? "watched" : "not watched")}");
+                if (watched) worlds.fuel.fill();
+              })
+          );
+      }
+
+      /// <summary>Every level start (a level button, restart, next): uses a unit of fuel and plays the level; false while the tank is empty.</summary>
+      public bool play(WorldModel world, LevelId level) {
+        var fuel = worlds.fuel.tryUse();
+        log.info($"LevelSelect: {world.binding.name} {level}: {(fuel ? "playing" : "no fuel")}");
+        if (fuel) events.push(new ScreenEventPlayLevel(world, level));
+        return fuel;
       }
 
       public override void onEnter() {

@@ -74,7 +74,7 @@ namespace Code.Init {
       var worlds = new Worlds(main.worlds, store, allContent);
       screens.add(levelFinished(main, events, parseConfigsStage, analytics, coins, adsF, worlds.selected.value));
       screens.add(new WorldSelectBinding.Init(main.worldSelect, worlds, events));
-      screens.add(new LevelSelectBinding.Init(main.levelSelect, worlds, events, log));
+      screens.add(new LevelSelectBinding.Init(main.levelSelect, worlds, adsF, events, log));
       screens.add(new WorldUnlock(main.worldUnlock, worlds, coins, adsF, analytics, events, log));
       screens.add(new MiniGamesScreen.Init(
         main.miniGames, loading, main.cars.ToImmutableList().toNonEmpty().get, events, canvasCamera, dialogFactory,

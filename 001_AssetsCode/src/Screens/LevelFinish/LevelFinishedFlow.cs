@@ -41,8 +41,11 @@ namespace Assets.Code.Screens {
       }
     }
 
+    /// <summary>Starts the level as its level button does; with no fuel left the level select shows.</summary>
     void playLevel(int offset) {
-      foreach (var l in lastLevel) onEvent(new ScreenEventPlayLevel(l.world, new LevelId(l.level.index + offset)));
+      foreach (var l in lastLevel)
+        if (!((LevelSelectBinding.Init) screens[ScreensEnum.LevelSelect]).play(l.world, new LevelId(l.level.index + offset)))
+          open(ScreensEnum.LevelSelect, false);
     }
   }
 }

@@ -3,6 +3,7 @@ using Assets.Code.Screens.Forwarded;
 using Assets.Code.Sounds;
 using Assets.modules.legacy_block_bar;
 using com.beltelor.LORVARELGame.Components.Controller;
+using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
@@ -60,6 +61,9 @@ namespace Assets.Code.Screens.ScreenElements {
   public class WorldFuel : MonoBehaviour, IAdvancedScreenElement {
     [SerializeField, NotNull] BlockBar bar;
     [SerializeField, NotNull] GameObject refillButton;
+
+    /// <summary>Taps on the refill button.</summary>
+    public IObservable<Unit> refillClick => refillButton.EnsureComponent<UIClickForwarder>().onClick;
 
     public void initAdvanced(AdvancedGameModel model) {
       bar.maxActions = (uint)model.maxFuel;
