@@ -34,19 +34,24 @@ namespace Assets.Code.Screens {
         case ScreenEventNextLevelClicked _ when lastLevel.exists(l => l.level.index + 1 < l.world.binding.levels.Length):
           playLevel(1);
           return true;
-        // After the last level, and after a first play, the world's level select; the one that started the level leaves
-        // the back history, so back goes where it went from there.
+        // After the last level, and after a first play, the world's level select.
         case ScreenEventNextLevelClicked _:
-        case ScreenEventContinueClicked _:
-          if (history.Count > 0 && screens.TryGetValue(ScreensEnum.LevelSelect, out var select) && history.Peek() == select) history.Pop();
-          open(ScreensEnum.LevelSelect, false);
-          return true;
+        case ScreenEventContinueClicked _: toLevelSelect(); return true;
         default: return false;
       }
     }
 
+    /// <summary>Starts the level as its level button does; with no fuel left the level select shows.</summary>
     void playLevel(int offset) {
-      foreach (var l in lastLevel) onEvent(new ScreenEventPlayLevel(l.world, new LevelId(l.level.index + offset)));
+      foreach (var l in lastLevel)
+        if (!((LevelSelectBinding.Init) screens[ScreensEnum.LevelSelect]).play(l.world, new LevelId(l.level.index + offset)))
+          toLevelSelect();
+    }
+
+    /// <summary>The level select that started the level leaves the back history, so back goes where it went from there.</summary>
+    void toLevelSelect() {
+      if (history.Count > 0 && screens.TryGetValue(ScreensEnum.LevelSelect, out var select) && history.Peek() == select) history.Pop();
+      open(ScreensEnum.LevelSelect, false);
     }
   }
 }
