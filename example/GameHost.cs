@@ -17,7 +17,7 @@ using UnityEngine.UI;
 namespace Example {
   /// <summary>
   /// Unity's part: builds the loader and main scenes, steps frames and works the touch screen from text
-  /// lines: "click PATH [X Y]", "type PATH TEXT", "press PATH [X Y]", "release PATH", "frames N", "back" (the device's back key; PATH is a GameObject path such as Loader/ageGate/confirm).
+  /// lines: "click PATH [X Y]", "type PATH TEXT", "press PATH [X Y]", "release PATH", "frames N", "back" (the device's back key), "console [N]" (PATH is a GameObject path such as Loader/ageGate/confirm).
   /// </summary>
   public partial class GameHost {
     /// <summary>Frames run after the start and after each click (one second).</summary>
@@ -120,7 +120,7 @@ namespace Example {
       else if (words[0] == "type" && input) input.text = words.Length > 2 ? words[2] : "";
       else if (words[0] == "press" && pointer) EngineHost.pointerDown(go);
       else if (words[0] == "release" && words.Length == 2) EngineHost.pointerUp(go);
-      else Console.WriteLine($"Unknown line: {line} (use: click PATH [X Y], type PATH TEXT, press PATH [X Y], release PATH, frames N, back)");
+      else Console.WriteLine($"Unknown line: {line} (use: click PATH [X Y], type PATH TEXT, press PATH [X Y], release PATH, frames N, back, console [N])");
     }
 
     /// <summary>
