@@ -49,7 +49,7 @@ namespace Assets.Code.Screens {
           break;
         case ScreenEventPlayLevel p:
           if (screens.TryGetValue(ScreensEnum.Play, out var play)) ((PlayScreen.Init) play).prepare(p.world, p.level);
-          // Started from the level-finished screen, the level leaves back to the screen that started the first one.
+          // From the level-finished screen (restart, next), back still leads to the screen that started the first level.
           open(ScreensEnum.Play, !current.exists(s => s is Forwarded.LevelFinishedScreenBase.Init));
           break;
         case ScreenEventBackClicked _:
