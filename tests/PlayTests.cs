@@ -103,7 +103,12 @@ namespace Tests {
       EngineHost.click(at("pausePanel/resume"));
       EngineHost.step(6);
       Assert.Equal(0, Time.timeScale);
-      EngineHost.step(12);
+      // Paused again while the panel closes: the close no longer hides it or restarts time.
+      EngineHost.click(at("AdvancedPlayUI(Clone)/pauseButton"));
+      EngineHost.step(30);
+      Assert.Equal((0f, true), (Time.timeScale, at("pausePanel").activeSelf));
+      EngineHost.click(at("pausePanel/resume"));
+      EngineHost.step(18);
       Assert.Equal(1, Time.timeScale);
       Assert.False(at("pausePanel").activeSelf);
       host.run("back");
@@ -175,6 +180,12 @@ namespace Tests {
       play("moto", 2);
       var bike = find<AdvancedCar>();
       bike.body.angularVelocity = 180;
+      // A roll over the head on the ground is no flip.
+      for (var i = 0; i < 125; i++) {
+        EngineHost.collisionEnter2D(at("AdvancedCar(Clone)/head"), new Collision2D { gameObject = new GameObject("rock") });
+        EngineHost.step();
+      }
+      Assert.Equal((0, 0), (bike.backflips.value, bike.frontflips.value));
       EngineHost.step(66);
       bike.body.angularVelocity = -180;
       EngineHost.step(66);

@@ -89,7 +89,8 @@ namespace Tests {
     public void theConsoleOpensInTheRunningGameAndShowsABanner() {
       var host = start();
       host.run("console");
-      host.run($"console {DConsole.instance.commands.Select(c => c.ToString()).ToList().IndexOf("Default/Show banner") + 1}");
+      // The console is static, so earlier tests' games have commands too: the running game's come last.
+      host.run($"console {DConsole.instance.commands.Select(c => c.ToString()).ToList().LastIndexOf("Default/Show banner") + 1}");
       // The overlay shows bannerShowing: the network's number and "b".
       Assert.Equal($"{(ushort) AdNetwork.Smaato}b", Overlay.instance.text.get);
     }

@@ -104,8 +104,8 @@ namespace Assets.Code {
           _wheelTouch.value = wheelTouchSprite;
           wheelTouchSprite = F.none<Sprite>();
 
-          bool headOnTheGround = framesSinceHeadCollision >= 2;
-          bool inAir = wheelsInAir && headOnTheGround;
+          bool headOffTheGround = framesSinceHeadCollision >= 2;
+          bool inAir = wheelsInAir && headOffTheGround;
 
           // Sectors are 90 degrees wide, centred on 0, 90, 180 and 270. Angles of 315 or more
           // match no branch and keep 0, so 350 counts as upright.
@@ -123,9 +123,9 @@ namespace Assets.Code {
             currentQuadrant = 3;
           }
 
-          bool hasWheelsOnGround = wheelsInAir && (currentQuadrant != 2 || wheelsInAir);
+          bool inAirForFlips = inAir && (currentQuadrant != 2 || wheelsInAir);
 
-          if (hasWheelsOnGround) {
+          if (inAirForFlips) {
             framesOnGround = 0;
           }
           else {
@@ -135,7 +135,7 @@ namespace Assets.Code {
             }
           }
 
-          if (hasWheelsOnGround) {
+          if (inAirForFlips) {
             if (currentQuadrant == 1) {
               backflipStarted = true;
             }

@@ -307,9 +307,9 @@ namespace Assets.Code.MiniGames {
       }
 
       Either<ErrorMsg, IUsableScreen> createBalloonPoppingScreen(BalloonPoppingScreenBinding binding) {
-        return new BalloonPoppingScreenBinding.Init(
+        return F.right<ErrorMsg, IUsableScreen>(new BalloonPoppingScreenBinding.Init(
           binding, eventStream, cars, backing.balloonPopping.sceneRef, loading
-        );
+        ));
       }
 
       /// <summary>

@@ -147,6 +147,12 @@ namespace DG.Tweening {
       t.ease = Ease.Linear;
       return t;
     }
+    // Kills the tweens that run on target, without their OnComplete; returns how many.
+    public static int DOKill(this Component target) {
+      var killed = 0;
+      foreach (var t in DOTween.tweens) if (!t.killed && ReferenceEquals(t.target, target)) { t.killed = true; killed++; }
+      return killed;
+    }
     public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
       DOTween.make(() => target.color.a, v => { var c = target.color; c.a = v; target.color = c; }, endValue, duration, target, lerp);
   }

@@ -261,8 +261,8 @@ namespace Assets.Code.Screens.PlayUI {
         // Resuming while already playing does nothing, so a stray close or resume event cannot
         // restart time or replay the animation.
         if (_pauseState.value == PauseState.PAUSED) {
-          // The state switches to PLAYING before the animation ends, so a second resume or toggle
-          // during the close animation does nothing instead of starting another animation.
+          // The state switches to PLAYING before the animation ends, so a second resume during the
+          // close animation does nothing; a pause then stops the close (animatePause).
           _pauseState.value = PauseState.PLAYING;
 
           if (animate) {
@@ -279,6 +279,10 @@ namespace Assets.Code.Screens.PlayUI {
       }
 
       void animatePause(bool animateIn, Option<Action> onAnimationComplete) {
+        // A close still running when pause is pressed again is killed, so it can't hide the panel
+        // or restart time later.
+        pausePanel.tint.DOKill();
+        pausePanel.panel.DOKill();
         pausePanel.gameObject.SetActive(true);
         var pausePos = backing.pauseButton.transform.position;
 
