@@ -147,11 +147,9 @@ namespace DG.Tweening {
       t.ease = Ease.Linear;
       return t;
     }
-    // Kills the tweens that run on target, without their OnComplete; returns how many.
-    public static int DOKill(this Component target) {
-      var killed = 0;
-      foreach (var t in DOTween.tweens) if (!t.killed && ReferenceEquals(t.target, target)) { t.killed = true; killed++; }
-      return killed;
+    // Kills the tweens that run on target, without their OnComplete.
+    public static void DOKill(this Component target) {
+      foreach (var t in DOTween.tweens) if (ReferenceEquals(t.target, target)) t.killed = true;
     }
     public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
       DOTween.make(() => target.color.a, v => { var c = target.color; c.a = v; target.color = c; }, endValue, duration, target, lerp);
