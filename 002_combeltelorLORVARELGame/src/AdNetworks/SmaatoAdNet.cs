@@ -92,10 +92,9 @@ internal class SmaatoAdNet : AdNetworkProviderHelpers {
 
         // Creates ref and events. 
         var interstitialShowing = RxRef.a(false);
-        // The flag tracks landing-page state from the banner state listener, not interstitial show
-        // or close events.
-        stateListener.willOpenLandingPage += () => interstitialShowing.value = true;
-        stateListener.willCloseLandingPage += () => interstitialShowing.value = false;
+        // The flag follows the interstitial's show and close events.
+        interstitialListener.willShow += () => interstitialShowing.value = true;
+        interstitialListener.willClose += () => interstitialShowing.value = false;
 
         // DConsole
         DConsole.instance.onShow += dc => {
@@ -128,7 +127,7 @@ internal class SmaatoAdNet : AdNetworkProviderHelpers {
       // BANNER
       createBanner: (data, type) => {
         var cfg = data.cfg;
-        // A reload frequency of zero turns auto-reload off when the preloaded banner is shown.
+        // A reload frequency of zero turns auto-reload off.
         var autoReload = cfg.bannerReloadFrequency != 0;
 
         Fn<SmaatoBanner> createBanner = () => new SmaatoBanner(cfg, type, data.stateListener, data.adListener);
@@ -171,11 +170,11 @@ internal class SmaatoAdNet : AdNetworkProviderHelpers {
           AdNetwork.Smaato,
           create: () => {
             var banner = createBanner();
-            // Load is requested before auto-reload is set up, and auto-reload is always on here
-            // whatever the frequency.
+            // Load is requested before auto-reload is set up; a frequency of zero turns it off, as
+            // in the preload path.
             banner.load();
             banner.setAutoReloadFrequency(cfg.bannerReloadFrequency.toIntClamped());
-            banner.setAutoReloadEnabled(true);
+            banner.setAutoReloadEnabled(autoReload);
             return banner;
           },
           destroy: b => b.destroy()
