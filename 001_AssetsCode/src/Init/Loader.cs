@@ -145,9 +145,8 @@ namespace Assets.Code.Init
                 analytics.report(new AE_Generic(AE_Generic.Kind.ConsentShown));
 
                 if (Log.d.isDebug()) Log.d.debug($"[{nameof(Loader)}] Starting consent dialog");
-                var consentG = new ConsentGate.Init(consentGate);
                 // Only the first click counts. Consent is saved before moving on to the age gate.
-                consentG.continueClicked.subscribeForOneEvent(_ => {
+                new ConsentGate.Init(consentGate).continueClicked.subscribeForOneEvent(_ => {
                     consentPrefVal.value = true;
                     Destroy(consentGate.gameObject);
                     analytics.report(new AE_Generic(AE_Generic.Kind.ConsentAccepted));
@@ -173,8 +172,7 @@ namespace Assets.Code.Init
             }
 
             if (Log.d.isDebug()) Log.d.debug($"[{nameof(Loader)}] Starting age gate dialog.");
-            var ageG = new AgeGate.Init(ageGate, dateOfBirth.value);
-            ageG.dateSelected.onComplete(date => {
+            new AgeGate.Init(ageGate, dateOfBirth.value).dateSelected.onComplete(date => {
                 Destroy(ageGate.gameObject);
                 dateOfBirth.value = date.some();
                 analytics.report(new AE_Generic(AE_Generic.Kind.AgeSelected));
@@ -427,7 +425,7 @@ namespace Assets.Code.Init
             var immediateConfigsData = new ImmediateConfigsData<ImmediateConfigData>(
                 new ImmediateConfigData(
                     "game-common", urls.gameCommon,
-                    new CfgVer($"game-common-{1}"),
+                    new CfgVer("game-common-1"),
                     GameConfigCommon.subversion
                 ).some(),
                 gameCfgVer.map(ver => new ImmediateConfigData(
@@ -664,11 +662,9 @@ namespace Assets.Code.Init
             // scene.
             yield return SceneManager.UnloadSceneAsync(loaderScene);
             controllerMouseCursorInLoader.value = true;
-            Action finishInit = null;
             // finishInit is taken from the future that InitializationController completes. If it
             // hasn't completed by now, only an error is logged.
-            finishInit = finishInit 
-                ?? onInitializationFinishedF.value.getOrNull();
+            var finishInit = onInitializationFinishedF.value.getOrNull();
             if (finishInit == null) {
                 log.error($"{nameof(Loader)} finished initializing, but there is no {nameof(finishInit)} that can be ran!");
             } else {
@@ -688,7 +684,7 @@ namespace Assets.Code.Init
 
         private void afterGeocoding(Option<GeocodeResult> deviceGeocoding) {
             Promise<Fn<CurrentScreenInfo>> screenDataP;
-            var initSweetPricing1 = initSweetPricing(deviceGeocoding);
+            var sweetPricing = initSweetPricing(deviceGeocoding);
             Promise<Option<string>> experimentNameP;
             var experimentNameF = Future<Option<string>>.async(out experimentNameP);
 
@@ -707,18 +703,15 @@ namespace Assets.Code.Init
                 );
             }
             else {
-                var customCrunchyUrl = GeneratedBuildInfo.customCrunchyUrl;
-
                 // In testing builds, analytics only go to the development stack. Crunchy is used
                 // only when a custom URL is set.
-                var piwikCrunchy = new LORVARELAnalyticsStackDevel(
-                    customCrunchyUrl.map(_ => LORVARELGameAnalytics.crunchy(
+                analytics = new LORVARELAnalyticsStackDevel(
+                    GeneratedBuildInfo.customCrunchyUrl.map(_ => LORVARELGameAnalytics.crunchy(
                         deviceGeocoding, experimentNameF, getCurrentScreenData
                     )), Log.@default
                 );
-                analytics = piwikCrunchy;
             }
-            var initData = new InitData(deviceGeocoding: deviceGeocoding, analytics: analytics, experimentNameP: experimentNameP, sweetPricing: initSweetPricing1);
+            var initData = new InitData(deviceGeocoding: deviceGeocoding, analytics: analytics, experimentNameP: experimentNameP, sweetPricing: sweetPricing);
             var androidPermissionAskerExplanations = GeneratedBuildInfo.buildTargetAndroid
                 ? AndroidPermissionAskerExplanations.loadFromResource().getOrLog(
                     "Can't load android permission explanations!", this
@@ -741,15 +734,15 @@ namespace Assets.Code.Init
 
                 logo.SetActive(false);
 
-                Act<Option<Age>> i = age => ASync.StartCoroutine(initialize(initData, age, screenDataP));
+                Act<Option<Age>> startInitialize = age => ASync.StartCoroutine(initialize(initData, age, screenDataP));
                 // On kidsplace variants and builds without ads, consent and age gates are skipped
                 // and age is None.
                 if (GeneratedBuildInfo.gameVariantName.exists("kidsplace")) {
-                    i(none<Age>());
+                    startInitialize(none<Age>());
                 } else if (Parts.tlpgame_ads) {
-                    startConsentGate(analytics, i);
+                    startConsentGate(analytics, startInitialize);
                 } else {
-                    i(none<Age>());
+                    startInitialize(none<Age>());
                 }
 
                 loaderStyle.loadingBarStyle.applyStyle(sliderFill);
