@@ -174,17 +174,17 @@ namespace Assets.Code {
 
           // A wheel still counts as touching for 3 updates after its last contact, so brief
           // bounces do not break a wheelie.
-          bool leftWheelFlag = framesSinceWheelLeftCollision <= 3;
-          bool rightWheelFlag = framesSinceWheelRightCollision <= 3;
+          bool leftWheelTouching = framesSinceWheelLeftCollision <= 3;
+          bool rightWheelTouching = framesSinceWheelRightCollision <= 3;
           WheelieState inWheelie = WheelieState.NONE;
 
           // A wheelie needs exactly one wheel touching and no head contact in the last update.
           // Left alone is BACK and right alone is FRONT. The start time is taken only on the
           // change from NONE.
-          if (leftWheelFlag ^ rightWheelFlag && framesSinceHeadCollision > 1) {
-            if (leftWheelFlag)
+          if (leftWheelTouching ^ rightWheelTouching && framesSinceHeadCollision > 1) {
+            if (leftWheelTouching)
               inWheelie = WheelieState.BACK;
-            else if (rightWheelFlag)
+            else if (rightWheelTouching)
               inWheelie = WheelieState.FRONT;
             if (previousWheelie == WheelieState.NONE)
               wheelieStart = Time.time;

@@ -69,8 +69,8 @@ namespace Assets.Code {
       particlesEulerAngles.z = 0f;
       particlesParent.eulerAngles = particlesEulerAngles;
 
-      var matchesRotationAngle = Mathf.Abs(body.angularVelocity) > rotationThreshold;
-      if (accelerating && !flippedOver && !matchesRotationAngle) {
+      var spinningFast = Mathf.Abs(body.angularVelocity) > rotationThreshold;
+      if (accelerating && !flippedOver && !spinningFast) {
         body.AddForce(new Vector2(forceRight * realMotorForce, 0f));
       }
 

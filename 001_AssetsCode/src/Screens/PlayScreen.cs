@@ -101,13 +101,13 @@ namespace Assets.Code.Screens {
           F.none<Tpl<CarBinding, CarSprites, AudioMixerGroup>>(), new LevelNumber(levelId.index + 1)
         );
         var ui = spawn(binding.playUI);
-        var actions = RxRef.a(true);
-        var parameters = new StandardPlayUIConstructorParams(car, backing.graphicStyle, backing.pausePanel, actions);
+        var actionsEnabled = RxRef.a(true);
+        var parameters = new StandardPlayUIConstructorParams(car, backing.graphicStyle, backing.pausePanel, actionsEnabled);
         switch (ui) {
           case AdvancedPlayUI a:
             playUI = new AdvancedPlayUI.Init(
               a, level, (AdvancedCar) car, levelData.achievements, backing.graphicStyle, backing.pausePanel,
-              RxRef.a(true), RxRef.a(true), actions
+              RxRef.a(true), RxRef.a(true), actionsEnabled
             );
             break;
           case MinecraftPlayUI m: playUI = new MinecraftPlayUI.Init(m, parameters, backing.levelCamera); break;

@@ -43,7 +43,7 @@ namespace Assets.Code.Screens.PlayUI {
                 backing.water.gameObject.SetActive(cannonOpt.isSome);
                 foreach (var cannon in cannonOpt) {
                     cannon.init(car.body, true);
-                    var inputButton = new PlayUIButton(
+                    var waterButton = new PlayUIButton(
                         backing,
                         new []{ backing.water.gameObject },
                         new [] { InputController.playerActions.x },
@@ -51,8 +51,8 @@ namespace Assets.Code.Screens.PlayUI {
                     );
                     // Releasing the button turns the cannon off; pressing turns it on, so the
                     // cannon fires only while held.
-                    inputButton.onUp.subscribeWhileAlive(backing.gameObject, (_) => cannon.enableCannon(false));
-                    inputButton.onDown.subscribeWhileAlive(backing.gameObject, (_) => cannon.enableCannon(true));
+                    waterButton.onUp.subscribeWhileAlive(backing.gameObject, (_) => cannon.enableCannon(false));
+                    waterButton.onDown.subscribeWhileAlive(backing.gameObject, (_) => cannon.enableCannon(true));
                 }
 
                 // Helper spawning needs a cannon's activeTarget even on cars without one, so a

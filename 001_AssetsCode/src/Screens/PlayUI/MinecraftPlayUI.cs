@@ -87,9 +87,8 @@ namespace Assets.Code.Screens.PlayUI
 					foreach (var lastBlockInteraction in lastStartedInteractionOpt) {
 						var currentMouseGridPos = mousePositionToGridPoint();
 						// The indicator is snapped to the centre of the cell being acted on.
-						var vector3 = (Vector3) blockGridManager.gridToWorldPos(lastBlockInteraction.data.target);
-						var indicatorTransform = lastBlockInteraction.data.indicatorInstance.transform;
-						indicatorTransform.position = vector3;
+						lastBlockInteraction.data.indicatorInstance.transform.position =
+							blockGridManager.gridToWorldPos(lastBlockInteraction.data.target);
 						var currentActionData = constructActionData(currentMouseGridPos);
 						if (currentActionData.target != lastBlockInteraction.data.target) {
 							lastBlockInteraction.tryComplete(BlockInteractionState.Stopped);
@@ -125,9 +124,7 @@ namespace Assets.Code.Screens.PlayUI
 				}));
 				tracker.track(backing.blockPlacementZone.isHeldDown.subscribeWhileAlive(backing.gameObject, isHeld => {
 					if (isHeld) {
-						var mousePosition = mousePositionToGridPoint();
-						var actionData = constructActionData(mousePosition);
-						startBlockInteraction(new BlockInteraction(actionData));
+						startBlockInteraction(new BlockInteraction(constructActionData(mousePositionToGridPoint())));
 					} else {
 						// Releasing cancels anything still running and forgets it, so the frame
 						// handler stays idle until the next press.
@@ -142,15 +139,14 @@ namespace Assets.Code.Screens.PlayUI
 			bool canPlaceBlock() => currentBlockAmount.value >= backing.costToPlace;
 
 			bool isSlotMineable(Point2D slot) {
-				Option<Block> blockOption = blockGridManager.getBlock(slot);
-				return blockOption.fold(false, a => a.canBeMined);
+				return blockGridManager.getBlock(slot).fold(false, a => a.canBeMined);
 			}
 
 			bool carIntersectsWithSquare(BlockInteractionData data) {
 				Vector2 squareCenter = blockGridManager.gridToWorldPos(data.target);
 				Bounds squareBounds = new Bounds(squareCenter, new Vector2(backing.blockWidth, backing.blockHeight));
-				foreach (Collider2D collider2 in allCarColliders) {
-					if (collider2.bounds.Intersects(squareBounds)) return true;
+				foreach (Collider2D carCollider in allCarColliders) {
+					if (carCollider.bounds.Intersects(squareBounds)) return true;
 				}
 
 				return false;
@@ -161,11 +157,10 @@ namespace Assets.Code.Screens.PlayUI
 				// Z is set to the camera distance so the screen point lands on the z=0 plane where
 				// the grid lives.
 				var mouseWorldPos = camera.ScreenToWorldPoint(mousePosition.withZ(-camera.transform.position.z));
-				var point2D = blockGridManager.worldToGridPos(mouseWorldPos);
-				return point2D;
+				return blockGridManager.worldToGridPos(mouseWorldPos);
 			}
 
-			BlockActionIndicator getIndicatorGroup(BlockInteractionType type) {
+			BlockActionIndicator getIndicator(BlockInteractionType type) {
 				switch (type) {
 					case BlockInteractionType.Placing:
 						return placementIndicatorInstance;
@@ -190,7 +185,7 @@ namespace Assets.Code.Screens.PlayUI
 			BlockInteractionData constructActionData(Point2D point) {
 				// The action comes from cell state alone: taken means Mining, empty means Placing.
 				var actionType = blockGridManager.isPositionTaken(point) ? BlockInteractionType.Mining : BlockInteractionType.Placing;
-				return new BlockInteractionData(actionType, point, getIndicatorGroup(actionType), getDuration(actionType));
+				return new BlockInteractionData(actionType, point, getIndicator(actionType), getDuration(actionType));
 			}
 
 			void tryCompleteMining(Point2D target) {

@@ -348,7 +348,7 @@ namespace Assets.Code.Screens.PlayUI {
         var downs = 
           downUpForwarders.Select(forwarder => forwarder.onDown).ToList()
             .joinAll().filter(_ => isActive());
-        var ups = downUpForwarders.Select(go => go.onUp).ToList().joinAll();
+        var ups = downUpForwarders.Select(forwarder => forwarder.onUp).ToList().joinAll();
         var clicks =
           objects.Select(go => go.EnsureComponent<UIClickForwarder>().onClick).ToList()
             .joinAll().filter(_ => isActive());
@@ -369,7 +369,7 @@ namespace Assets.Code.Screens.PlayUI {
           // While the button is inactive, keyDown is false, so any controller press in progress is
           // released.
           var keyDown = isActive() && (
-                          this.actions.anyGCFree(a => (bool) a) ||
+                          this.actions.anyGCFree(a => a) ||
                           others.anyGCFree(a => a())
                         );
 

@@ -94,7 +94,7 @@ namespace Assets.Code.Screens.PlayUI {
           },
           null, null
         );
-        var breakButton = new PlayUIButton(backing,
+        var brakeButton = new PlayUIButton(backing,
           new[] { backing.leftButton.gameObject, backing.leftButton2.gameObject },
           new[] {
             InputController.playerActions.leftTrigger,
@@ -104,18 +104,17 @@ namespace Assets.Code.Screens.PlayUI {
           null, null
         );
 
-        // Despite its name, this tracks the accelerate (right) buttons. It is true from a press
-        // until the release.
-        var leftButtonPressed = accelerateButton.onDown
+        // True from a press of the accelerate (right) buttons until the release.
+        var acceleratePressed = accelerateButton.onDown
           .map(_ => true)
           .join(accelerateButton.onUp.map(_ => false))
           .toRxVal(false);
 
-        // Despite its name, this tracks the brake (left) buttons.
-        var rightButtonPressed =
-          breakButton.onDown
+        // The same for the brake (left) buttons.
+        var brakePressed =
+          brakeButton.onDown
             .map(_ => true)
-            .join(breakButton.onUp.map(_ => false))
+            .join(brakeButton.onUp.map(_ => false))
             .toRxVal(false);
 
         // This is 0 whenever the accelerometer is off. Otherwise it is the sideways tilt, negated
@@ -142,7 +141,7 @@ namespace Assets.Code.Screens.PlayUI {
           .toRxVal(0);
 
         // Every change to gas, brake or tilt rebuilds the whole car input.
-        leftButtonPressed.zip(rightButtonPressed, outputTilt).subscribeWhileAlive(backing,
+        acceleratePressed.zip(brakePressed, outputTilt).subscribeWhileAlive(backing,
           b => _carInput = new PlayScreen.CarInput(BaseCar.driveMode(b._1, b._2), b._3)
         );
         
