@@ -11,6 +11,7 @@ using Assets.Code.Screens;
 using Assets.Code.Screens.enums;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.Factories;
+using Assets.Code.Screens.Forwarded;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.AdNetworks.cfg;
 using com.beltelor.LORVARELGame.Analytics;
@@ -104,6 +105,21 @@ namespace Code.Init {
       args.subsystem.future.onComplete(ads => log.info($"Ads: {ads.GetType().Name}"));
       lorvarelCfg.future.onComplete(_ => args.subsystem.tryInit());
       return args.subsystem.future;
+    }
+
+    /// <summary>Creates Main's level-finished variant and answers its interstitial, rate-us and new-car requests.</summary>
+    static LevelFinishedScreenBase.Init levelFinished(
+      Main main, IObserver<ScreenEvent> events, ParseConfigsStage<GameConfigCommon, IImmediateConfig> configs,
+      LORVARELAnalytics analytics, GameCoinsModel coins, Future<LORVARELAds> adsF, WorldModel world
+    ) {
+      var screen = main.levelFinished.createScreen(
+        events, world, (IGameSpecificConfig) configs.immediateConfigs.game, configs.immediateConfigs.gameCommon, analytics,
+        coins.some(), main.watchAdToGetMoreCoinsSound.value, adsF
+      );
+      screen.showInterstitial.subscribe(_ => { foreach (var ads in adsF.value) ads.showInterstitial(screen.analyticsScreenName()); });
+      screen.showRateUs.subscribe(_ => main.rateUs.show());
+      screen.selectNewCar.subscribe(car => PlayerPrefs.SetString("selected_car", car.name));
+      return screen;
     }
   }
 }

@@ -118,10 +118,10 @@ namespace Assets.Code.Screens.Forwarded {
             }
 
             struct State {
-                public readonly bool firstPlayerExperience, won;
+                public readonly bool firstPlayExperience, won;
 
-                public State(bool firstPlayerExperience, bool won) {
-                    this.firstPlayerExperience = firstPlayerExperience;
+                public State(bool firstPlayExperience, bool won) {
+                    this.firstPlayExperience = firstPlayExperience;
                     this.won = won;
                 }
             }
@@ -131,7 +131,7 @@ namespace Assets.Code.Screens.Forwarded {
             /// </summary>
             State state;
 
-            protected Future<Unit> showButtons() => activateButtons(state.firstPlayerExperience, state.won);
+            protected Future<Unit> showButtons() => activateButtons(state.firstPlayExperience, state.won);
 
             /// <summary>
             /// The interstitial and rate-us requests are pushed before the buttons animate, so
@@ -155,16 +155,16 @@ namespace Assets.Code.Screens.Forwarded {
             /// both.
             /// </summary>
             void setButtonsActive(bool firstPlayExperience, bool active) {
-                var active_ = active && !firstPlayExperience;
-                backing.homeOnWin.gameObject.SetActive(active_);
-                backing.homeOnLose.gameObject.SetActive(active_);
-                backing.restartOnWin.gameObject.SetActive(active_);
-                backing.restartOnLose.gameObject.SetActive(active_);
-                backing.next.gameObject.SetActive(active_);
+                var regularButtonsActive = active && !firstPlayExperience;
+                backing.homeOnWin.gameObject.SetActive(regularButtonsActive);
+                backing.homeOnLose.gameObject.SetActive(regularButtonsActive);
+                backing.restartOnWin.gameObject.SetActive(regularButtonsActive);
+                backing.restartOnLose.gameObject.SetActive(regularButtonsActive);
+                backing.next.gameObject.SetActive(regularButtonsActive);
 
-                var firstPlay = active && firstPlayExperience;
-                backing.continueOnWin.gameObject.SetActive(firstPlay);
-                backing.continueOnLose.gameObject.SetActive(firstPlay);
+                var continueButtonsActive = active && firstPlayExperience;
+                backing.continueOnWin.gameObject.SetActive(continueButtonsActive);
+                backing.continueOnLose.gameObject.SetActive(continueButtonsActive);
             }
 
             /// <summary>

@@ -99,11 +99,11 @@ namespace Assets.Code.Screens.Forwarded {
 
                 // Only currency winnings with a known finish place are rebuilt; car winnings or a
                 // missing place pass through as returned by the base.
-                foreach (var winnings_ in winnings.rightValue) {
+                foreach (var currency in winnings.rightValue) {
                     foreach (var place in placeFinishedOpt) {
                         // A place without a trophy falls back to multiplier 1.
                         var multiplier = winningBoxRc.trophies.trophyByPlace(place).fold(1, tr => tr.multiplier);
-                        return new Either<CarWinnings, CurrencyWinnings> (new CurrencyWinnings(winnings_.fullAmount, multiplier, winningBoxRc.denominator));
+                        return new Either<CarWinnings, CurrencyWinnings> (new CurrencyWinnings(currency.fullAmount, multiplier, winningBoxRc.denominator));
                     }
                 }
 
@@ -113,17 +113,17 @@ namespace Assets.Code.Screens.Forwarded {
             Future<Unit> showTrophy(Duration showTrophyTime) {
                 // Without a trophy sprite the place text animates together with the box; with one
                 // it waits until the trophy animation ends.
-                var showTextAtWithMainAnimation = !winningBoxRc.placeTrophy.enabled;
+                var showTextWithMainAnimation = !winningBoxRc.placeTrophy.enabled;
                 winningBoxRc.gameObject.SetActive(true);
                 winningBoxRc.trophyAnimation.DORestart();
                 winningBoxRc.placeTextAnimation.gameObject.SetActive(false);
-                if (showTextAtWithMainAnimation) textAnimation();
-                return Future.fromCoroutine(showTrophyAnimations(showTrophyTime, showTextAtWithMainAnimation));
+                if (showTextWithMainAnimation) textAnimation();
+                return Future.fromCoroutine(showTrophyAnimations(showTrophyTime, showTextWithMainAnimation));
             }
 
-            IEnumerator showTrophyAnimations(Duration showTrophyTime, bool showTextAtWithMainAnimation) {
+            IEnumerator showTrophyAnimations(Duration showTrophyTime, bool showTextWithMainAnimation) {
                 yield return new WaitForSeconds(winningBoxRc.trophyAnimation.duration);
-                if (!showTextAtWithMainAnimation) textAnimation();
+                if (!showTextWithMainAnimation) textAnimation();
                 // Holds for the text animation plus the extra time, e.g. 600 ms adds 0.6 s.
                 yield return new WaitForSeconds(winningBoxRc.placeTextAnimation.duration + showTrophyTime.seconds);
                 winningBoxRc.trophyAnimation.DOPlayBackwards();
