@@ -49,7 +49,7 @@ namespace Example {
         var holder = EngineHost.create<PuzzleButton>("puzzle" + i);
         holder.transform.SetParent(selection.transform, false);
         holder.button.puzzleSolve.sceneRef.sceneName = PUZZLE_SOLVE;
-        holder.button.puzzles.texture = new Texture2D(64, 64) { name = "picture" + i };
+        holder.button.puzzle.texture = new Texture2D(64, 64) { name = "picture" + i };
         return holder.button;
       }).ToArray();
       field(selection, "_puzzleButtons").SetValue(selection, buttons);

@@ -19,8 +19,8 @@ namespace Tests {
       Assert.True("MiniGames".parseScreensEnum().isNone);
       Assert.Equal(ScreensEnum.NoAds, "No Ads".parseScreensEnum().get);
       Assert.Equal("CarSelect", ScreensEnumExts.str.s(ScreensEnum.CarSelect));
-      Assert.Equal(MascotTriggers.scale, MascotTriggers2.getEnumFromString("scale").get);
-      Assert.True(MascotTriggers2.getEnumFromString("Talk").isNone);
+      Assert.Equal(MascotTriggers.scale, MascotTriggers_.getEnumFromString("scale").get);
+      Assert.True(MascotTriggers_.getEnumFromString("Talk").isNone);
     }
 
     static Either<string, AmazonAdSize> amazon(string json) => AmazonAdSize_.parser(JsonDocument.Parse(json).RootElement);

@@ -293,17 +293,15 @@ namespace Assets.Code.MiniGames {
       public override GameObject gameObject => backing.gameObject;
 
       Either<ErrorMsg, IUsableScreen> createMemoryScreen(MemoryScreenBinding binding) {
-        var errorOrInit = MemoryScreenBinding.Init.create(
+        return MemoryScreenBinding.Init.create(
           cars, binding, eventStream, backing.memory.sceneRef, loading
-        );
-        return errorOrInit.mapRight<IUsableScreen>(a => a);
+        ).mapRight<IUsableScreen>(a => a);
       }
 
       Either<ErrorMsg, IUsableScreen> createMatchShapesScreen(MatchShapesScreenBinding binding) {
-        var errorOrInit = MatchShapesScreenBinding.Init.create(
+        return MatchShapesScreenBinding.Init.create(
           cars, binding, eventStream, backing.matchShapes.sceneRef, loading, bannerIsShowing
-        );
-        return errorOrInit.mapRight<IUsableScreen>(a => a);
+        ).mapRight<IUsableScreen>(a => a);
       }
 
       Either<ErrorMsg, IUsableScreen> createBalloonPoppingScreen(BalloonPoppingScreenBinding binding) {

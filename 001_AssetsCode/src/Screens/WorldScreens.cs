@@ -72,10 +72,10 @@ namespace Assets.Code.Screens {
 
       /// <summary>Every level start (a level button, restart, next): uses a unit of fuel and plays the level; false while the tank is empty.</summary>
       public bool play(WorldModel world, LevelId level) {
-        var fuel = worlds.fuel.tryUse();
-        log.info($"LevelSelect: {world.binding.name} {level}: {(fuel ? "playing" : "no fuel")}");
-        if (fuel) events.push(new ScreenEventPlayLevel(world, level));
-        return fuel;
+        var fuelUsed = worlds.fuel.tryUse();
+        log.info($"LevelSelect: {world.binding.name} {level}: {(fuelUsed ? "playing" : "no fuel")}");
+        if (fuelUsed) events.push(new ScreenEventPlayLevel(world, level));
+        return fuelUsed;
       }
 
       public override void onEnter() {

@@ -34,8 +34,7 @@ namespace Code.Utils {
   public static class TextureSize {
     public static void registerTextureConsole() {
       DConsole.instance.onShow += dc => {
-        var r = dc.registrarFor(nameof(TextureSize));
-        r.register("current resolution", () => Screen.currentResolution);
+        dc.registrarFor(nameof(TextureSize)).register("current resolution", () => Screen.currentResolution);
       };
     }
   }

@@ -44,10 +44,10 @@ namespace Assets.Code.Screens.ScreenElements {
       if (model == null) return;
       if (model.currentFuel.value < model.maxFuel) {
         timer.gameObject.SetActive(value: true);
-        var ticks = model.timeTillRefill();
+        var timeLeft = model.timeTillRefill();
         // The prefix comes first, then minutes, then seconds padded to two digits, so 1 minute 5
         // seconds shows as "1:05".
-        timer.text = string.Format("{0}{1}:{2:D2}", prefix, ticks.Minutes, ticks.Seconds);
+        timer.text = string.Format("{0}{1}:{2:D2}", prefix, timeLeft.Minutes, timeLeft.Seconds);
       }
       else {
         timer.text = "";

@@ -32,10 +32,9 @@ namespace Assets.Code.Screens.ScreenElements {
 
     protected override void OnRectTransformDimensionsChange()
     {
-      var currentRect = ((RectTransform) transform);
       // Page spacing is half the panel width plus the offset, but never less than the minimum. For
       // example, width 800, offset 20 and minimum 300 give max(300, 420) = 420.
-      carousel.SpaceBetweenSelectedAndAdjacentPages = carousel.SpaceBetweenOtherPages = Mathf.Max(carouselMinDistance, currentRect.rect.width / 2 + carouselOffset);
+      carousel.SpaceBetweenSelectedAndAdjacentPages = carousel.SpaceBetweenOtherPages = Mathf.Max(carouselMinDistance, ((RectTransform) transform).rect.width / 2 + carouselOffset);
     }
 
     [SerializeField] int levelsPerScreen = 12;

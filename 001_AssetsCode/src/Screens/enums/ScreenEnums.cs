@@ -3,6 +3,13 @@ using com.beltelor.LORVARELLib.Data.typeclasses;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace Assets.Code.Screens.enums {
+  public enum ScreensEnum : byte {
+    Start, CarSelect, LevelSelect, WorldSelect, WorldUnlock, NoAds, Play, LevelFinished, ParentalGate, Settings,
+    MiniGames, MiniGamePuzzle, PuzzleSolve, MiniGameMemory, MiniGameMatchShapes, MiniGameBalloonPopping, MiniGameColoring
+  }
+
+  public enum MascotTriggers : byte { eyes, jump, sad, scale, talk }
+
   public static class ScreensEnumExts {
     /// <summary>
     /// Drops the error message and keeps only the parsed value.
@@ -33,7 +40,7 @@ namespace Assets.Code.Screens.enums {
     public static readonly Str<ScreensEnum> str = new Str.LambdaStr<ScreensEnum>(_ => _.ToString());
   }
 
-  public class MascotTriggers2 {
+  public class MascotTriggers_ {
     /// <summary>
     /// Case-sensitive. Unknown names give none rather than an error.
     /// </summary>

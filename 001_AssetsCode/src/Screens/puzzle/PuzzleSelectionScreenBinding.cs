@@ -42,7 +42,7 @@ namespace Assets.Code.Screens.puzzle {
     public class PuzzleSelectionButton {
       [SerializeField, NotNull]
       PuzzleBox _puzzle;
-      public PuzzleBox puzzles => _puzzle;
+      public PuzzleBox puzzle => _puzzle;
 
       [SerializeField, NotNull]
       RawImage _image;
@@ -71,7 +71,7 @@ namespace Assets.Code.Screens.puzzle {
       ) {
         // The serialized button array must be non-empty, because the random default below is drawn
         // from its index range.
-        var screens = NonEmpty.toNonEmpty(backing._puzzleButtons.ToImmutableArray()).get;
+        var buttons = NonEmpty.toNonEmpty(backing._puzzleButtons.ToImmutableArray()).get;
 
         this.backing = backing;
         this.eventStream = eventStream;
@@ -79,16 +79,16 @@ namespace Assets.Code.Screens.puzzle {
         associatedScene = F.some((IScreenAssociatedScene) new ScreenAssociatedScene(sceneRef));
 
         foreach (var b in backing._puzzleButtons) {
-          b.image.texture = b.puzzles.texture;
+          b.image.texture = b.puzzle.texture;
         }
 
         var rng = Rng.now;
         // The random index is only the default for this player preference, so the open puzzle
         // comes from the stored value rather than a fresh draw on each construction.
-        var unlockedIndex = PrefVal.player.integer("mini-games-unlocked-puzzle-index", rng.nextIntInRange(screens.a.indexRange(), ref rng), true);
+        var unlockedIndex = PrefVal.player.integer("mini-games-unlocked-puzzle-index", rng.nextIntInRange(buttons.a.indexRange(), ref rng), true);
 
-        for (int idx = 0; idx < screens.a.Length; idx++) {
-          var btn = screens.a[idx];
+        for (int idx = 0; idx < buttons.a.Length; idx++) {
+          var btn = buttons.a[idx];
           // Copied because a C# for-loop variable is shared by all iterations; capturing idx
           // directly would give every click handler the final value.
           var btnIdx = idx;
@@ -106,12 +106,12 @@ namespace Assets.Code.Screens.puzzle {
         }
       }
 
-      void loadPuzzleSolveScreen(PuzzleSelectionButton scene, int idx, LoadingCoverBinding.Init loading) {
+      void loadPuzzleSolveScreen(PuzzleSelectionButton button, int idx, LoadingCoverBinding.Init loading) {
         // The loading cover stays up for the whole additive scene load and is hidden only after
         // the change-screen event is pushed.
         loading.startedLoading(false);
-        scene.puzzleSolve.sceneRef.load(LoadSceneMode.Additive).onComplete(binding => {
-          var screen = new PuzzleSolveScreenBinding.Init(binding, scene.puzzles, scene.puzzleSolve.sceneRef);
+        button.puzzleSolve.sceneRef.load(LoadSceneMode.Additive).onComplete(binding => {
+          var screen = new PuzzleSolveScreenBinding.Init(binding, button.puzzle, button.puzzleSolve.sceneRef);
           eventStream.push(new Screens.Events.ScreenEventChangeToScreen(screen));
           loading.finishedLoading();
 
