@@ -138,7 +138,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     /// for the waterfall.
     /// </summary>
     static AdWaterfallInit<A> formWaterfallFn<A>(
-      AdNetwork NETWORK, string currentZoneId, Fn<InterstitialAd, A> getShowFn
+      AdNetwork network, string currentZoneId, Fn<InterstitialAd, A> getShowFn
     ) {
       // Each call subscribes new global handlers that are never removed, so call it once per zone.
       var adStatusChanged = new Subject<IAdStatus<A>>();
@@ -158,7 +158,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             adStatusChanged.push(AdStatus<A>.Failure.generalInstance);
         };
       return AdWaterfallInit.a(
-        NETWORK, () => Ads.RequestInterstitialAd(currentZoneId), adStatusChanged
+        network, () => Ads.RequestInterstitialAd(currentZoneId), adStatusChanged
       );
     }
   }

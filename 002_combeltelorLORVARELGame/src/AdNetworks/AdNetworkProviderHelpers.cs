@@ -18,7 +18,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
     static IAdStatus<A> toStatus<A>(CacheResult r, A ad) =>
       r == CacheResult.Ad ? AdStatus<A>.GotAd.a(ad)
-      : r == CacheResult.Expired ? (IAdStatus<A>) AdStatus<A>.AdExpired.instance
+      : r == CacheResult.Expired ? AdStatus<A>.AdExpired.instance
       : AdStatus<A>.Failure.generalInstance;
 
     static AdWaterfallInit<A> cachedInit<A>(

@@ -42,12 +42,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     }
 
     /// <summary>
-    /// The same factory serves any network id that uses this config shape; the parameter shadows
-    /// the NETWORK constant.
+    /// The same factory serves any network id that uses this config shape.
     /// </summary>
-    public static AdNetworkProvider.IFactory factory(AdNetwork NETWORK, Fn<LORVARELConfig, AerservCfg> getCfg) =>
+    public static AdNetworkProvider.IFactory factory(AdNetwork network, Fn<LORVARELConfig, AerservCfg> getCfg) =>
       new AdNetworkProvider.Factory<FactoryData>(
-        NETWORK, new[] { RuntimePlatform.Android },
+        network, new[] { RuntimePlatform.Android },
         initData => {
           var config = getCfg(initData.cfg);
 
@@ -66,7 +65,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             {
               // preload & isTopBanner need to be set before we click on the Create banner
               // or the setting will have no effect.
-              var registrar = dc.registrarFor(NETWORK.ToString());
+              var registrar = dc.registrarFor(network.ToString());
               // These flags persist across console shows only inside one show's closure; each show
               // resets them to false.
               var isTopBanner = false;
@@ -96,25 +95,27 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           var isTopBanner = type == BannerCfg.Type.Top;
           // The preload flag is passed both to the Java banner and to the helper so both agree.
           return bannerFnsWithPreloading(
-            NETWORK, 
+            network, 
             () => new AerservBanner(data.cfg.bannerPlacementId, isTopBanner, data.cfg.preloadBanners, data.bannerListener),
             () => createCacheResult(data.bannerListener),
             data.cfg.preloadBanners, false
           );
         },
         data => {
-          var i = new AerservInterstitial(
-            data.cfg.interstitialPlacementId, data.interstitialListener, LORVARELGame.adNetworkTestMode.value
-          );
           return standardInterstitialFns(
-            NETWORK, i, createCacheResult(data.interstitialListener)
+            network,
+            new AerservInterstitial(
+              data.cfg.interstitialPlacementId, data.interstitialListener, LORVARELGame.adNetworkTestMode.value
+            ),
+            createCacheResult(data.interstitialListener)
           );
         },
         data => {
-          var i = new AerservRewarded(
-            data.cfg.rewardedPlacementId, data.rewardedListener, LORVARELGame.adNetworkTestMode.value
+          return standardRewardedFns(
+            network,
+            new AerservRewarded(data.cfg.rewardedPlacementId, data.rewardedListener, LORVARELGame.adNetworkTestMode.value),
+            createCacheResult(data.rewardedListener)
           );
-          return standardRewardedFns(NETWORK, i, createCacheResult(data.rewardedListener));
         }, null
       );
 

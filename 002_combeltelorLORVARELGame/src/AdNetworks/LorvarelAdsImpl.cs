@@ -130,15 +130,15 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       foreach (var wfTiming in timing) wfTiming.closeScope();
 
       foreach (var wfTiming in timing) wfTiming.openScope("rewarded WF");
-      var rewardedWF = Log.@default.withScope("rewarded WF");
+      var rewardedWFLog = Log.@default.withScope("rewarded WF");
       rewarded = config.rewarded.map(cfg =>
         new waterfall_controller.AdWaterfallController<ShowRewardedFn>(
           cfg.waterfallConfig.networks.collect(n => unlazyfy(
-            n, rewardedFns, a => a.init, rewardedWF, config.subVersionIsLatest
+            n, rewardedFns, a => a.init, rewardedWFLog, config.subVersionIsLatest
           )),
           cfg.waterfallConfig.controllerConfig,
           waterfall_controller.AdFetchReport_.create(analytics, AdType.Rewarded),
-          rewardedWF
+          rewardedWFLog
         )
       );
       foreach (var wfTiming in timing) wfTiming.closeScope();
@@ -183,7 +183,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       Fn<Option<AdNetwork>, string, Option<string>> createStr =
         (ad, postfix) => ad.map(a => $"{(ushort) a}{postfix}");
       Fn<string, string, string> strJoiner = (a, b) => $"{a},{b}";
-      var strForDConsole = bannerShowing
+      var overlayText = bannerShowing
         .zip(interstitialShowing, rewardedShowing)
         .map(tpl => tpl.ua((b, i, r) => {
           var result = createStr(b, bannerPostfix);
@@ -191,7 +191,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           return result.join(createStr(r, rewardedPostfix), strJoiner);
         }));
       var nativeOverlay = InfoOverlay.InfoOverlay.instance;
-      strForDConsole.subscribe(textOpt => textOpt.voidFold(
+      overlayText.subscribe(textOpt => textOpt.voidFold(
         () => nativeOverlay.hideInfo(),
         text => nativeOverlay.showInfo(text)
       ));
@@ -243,7 +243,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           // Initialisation is tried at most once. After a failure every later fetch reports
           // failure right away, without retrying the initialiser.
           if (!initFailed.value && !initLazy.initialized) {
-            try { var _ = initLazy.getM(); }
+            try { initLazy.getM(); }
             catch (Exception ex) {
               log.error($"Error while initializing {network} {typeof(waterfall_controller.AdWaterfallInit<A>)}", ex);
               initFailed.value = true;
@@ -377,23 +377,23 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       r.register($"{name} {nameof(lastLocalConsume)}", () => lastLocalConsume);
       r.register($"{name} has ad", () => ctrl.hasAd);
       r.register($"{name} {nameof(ctrl.retrieveAd)}", () => lastLocalConsume = ctrl.retrieveAd());
-      r.register($"{name} run {nameof(lastLocalConsume)}", (Action)(() => {
+      r.register($"{name} run {nameof(lastLocalConsume)}", () => {
         foreach (var ad in lastLocalConsume) {
           run(ad.value);
         }
-      }));
+      });
       foreach (var t in run2) {
-        r.register($"{name} {t._1} {nameof(lastLocalConsume)}", (Action)(() => {
+        r.register($"{name} {t._1} {nameof(lastLocalConsume)}", () => {
           foreach (var ad in lastLocalConsume) {
             t._2(ad.value);
           }
-        }));
+        });
       }
-      r.register($"{name} consumed {nameof(lastLocalConsume)}", (Action)(() => {
+      r.register($"{name} consumed {nameof(lastLocalConsume)}", () => {
         foreach (var ad in lastLocalConsume) {
           ad.consumed();
         }
-      }));
+      });
     }
 
     static void multipleRegisterDConsole<A>(
@@ -491,8 +491,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             );
           });
           // A timeout maps to "not watched" (false) for the caller.
-          var fFinal = fTimeout.map(e => e.getOrElse(false));
-          return t(ad.network, result, fFinal);
+          return t(ad.network, result, fTimeout.map(e => e.getOrElse(false)));
         }).tap(
           tplOpt => reportToAnalytics(
             AdFormat.Rewarded, analyticsScreenName,
@@ -508,10 +507,10 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       }
       // Cooldown is measured in whole seconds of Time.time. With a cooldown of 30 and the last
       // show at 100, the next interstitial is allowed from 130 on.
-      var memorizedCooldown = lastInterstitial + cooldownBetweenInterstitials;
+      var allowedFrom = lastInterstitial + cooldownBetweenInterstitials;
       var now = (int) Time.time;
-      if (now < memorizedCooldown) {
-        Log.d.debug($"Last interstitial shown at {lastInterstitial}, now is {now}, needed at least {memorizedCooldown}");
+      if (now < allowedFrom) {
+        Log.d.debug($"Last interstitial shown at {lastInterstitial}, now is {now}, needed at least {allowedFrom}");
         // Rewarded ads are not gated by suicide or cooldown here; only interstitials and banners
         // check the suicided flag.
         return F.none<AdNetwork>();
@@ -527,12 +526,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           // Cooldown is stamped when an ad is retrieved, even if showing it then fails, so a
           // failed show still blocks the next attempt for the full cooldown.
           lastInterstitial = (int)Time.time;
-          var adEvtHandler = (ReportAdEvents) (evt =>
+          var result = ad.value(evt =>
             OnMainThread.run(
               () => reportInterstitialDisplayed(analyticsScreenName, ad.network, evt),
               true
             ));
-          var result = ad.value(adEvtHandler);
           // Consumption waits 60 frames so the ad is not released to the waterfall while the
           // network is still presenting it; the showing flag is cleared only after that delay.
           consumeAdDelayed(ad, 

@@ -41,19 +41,19 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           // Getting the lazy value runs init and sendEulaAccepted on the Java class. This happens
           // once per process, however many factories initialize.
           var ogury = OGuryBridge.init.get;
-          var b = new OGuryIAdHandlerBridge();
+          var listener = new OGuryIAdHandlerBridge();
           // One Java handler wraps the C# bridge, and all load and show calls share it, so every
           // ad event reaches the same C# listener.
-          var javaListener = OGuryBridge.createAdHandler(b);
+          var javaListener = OGuryBridge.createAdHandler(listener);
 
           if (LORVARELGame.adNetworkLogging.value) {
-            b.adDisplayed += logger0(NETWORK, nameof(b.adDisplayed));
-            b.adAvailable += logger0(NETWORK, nameof(b.adAvailable));
-            b.adClosed += logger0(NETWORK, nameof(b.adClosed));
-            b.adError += loggerAct<int>(NETWORK, nameof(b.adError));
-            b.adLoaded += logger0(NETWORK, nameof(b.adLoaded));
-            b.adExpired += logger0(NETWORK, nameof(b.adExpired));
-            b.adNotAvailable += logger0(NETWORK, nameof(b.adNotAvailable));
+            listener.adDisplayed += logger0(NETWORK, nameof(listener.adDisplayed));
+            listener.adAvailable += logger0(NETWORK, nameof(listener.adAvailable));
+            listener.adClosed += logger0(NETWORK, nameof(listener.adClosed));
+            listener.adError += loggerAct<int>(NETWORK, nameof(listener.adError));
+            listener.adLoaded += logger0(NETWORK, nameof(listener.adLoaded));
+            listener.adExpired += logger0(NETWORK, nameof(listener.adExpired));
+            listener.adNotAvailable += logger0(NETWORK, nameof(listener.adNotAvailable));
           }
 
           // The commands are registered each time the console opens, and they act on the same
@@ -66,7 +66,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             r.register("show", () => ogury.show(javaListener));
           };
 
-          return createData(new FactoryData(b, javaListener, ogury));
+          return createData(new FactoryData(listener, javaListener, ogury));
         },
         createInterstitial: data => {
           var ogury = data.ogury;

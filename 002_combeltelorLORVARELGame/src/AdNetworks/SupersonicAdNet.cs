@@ -115,14 +115,14 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             // without reward settles false.
             Action<IronSourcePlacement> didComplete = _ => p.complete(true);
             Action didNotComplete = () => p.complete(false);
-            Action<IronSourceError> didNotComplete2 = _ => didNotComplete();
+            Action<IronSourceError> showFailed = _ => didNotComplete();
             IronSourceEvents.onRewardedVideoAdRewardedEvent += didComplete;
             IronSourceEvents.onRewardedVideoAdClosedEvent += didNotComplete;
-            IronSourceEvents.onRewardedVideoAdShowFailedEvent += didNotComplete2;
+            IronSourceEvents.onRewardedVideoAdShowFailedEvent += showFailed;
             f.onComplete(_ => {
               IronSourceEvents.onRewardedVideoAdRewardedEvent -= didComplete;
               IronSourceEvents.onRewardedVideoAdClosedEvent -= didNotComplete;
-              IronSourceEvents.onRewardedVideoAdShowFailedEvent -= didNotComplete2;
+              IronSourceEvents.onRewardedVideoAdShowFailedEvent -= showFailed;
             });
             IronSource.Agent.showRewardedVideo(data.cfg.incentivizedName);
           });

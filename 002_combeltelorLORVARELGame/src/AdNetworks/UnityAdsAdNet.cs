@@ -49,8 +49,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       new AdNetworkProvider.Factory<UnityAdsCfg>(
         NETWORK, new[] { RuntimePlatform.Android, RuntimePlatform.IPhonePlayer },
         initData => {
-          var flCfg = initData.cfg;
-          var cfg = flCfg.unityAds;
+          var cfg = initData.cfg.unityAds;
           // Both providers reuse this one initialisation; zone ids come from the same Unity Ads
           // config.
           Advertisement.Initialize(cfg.gameId);

@@ -121,8 +121,7 @@ namespace com.beltelor.LORVARELGame.FallbackAds {
         // it back into range, e.g. stored 5 with 3 entries gives (5+1)%3 = 0.
         lastShownInterstitialIdx.value = (lastShownInterstitialIdx.value + 1) % interstitials.Count;
         var interstitial = interstitials[lastShownInterstitialIdx.value];
-        var textureLoad = interstitial.loadSpriteASync()._2;
-        textureLoad.onComplete(errorOrSprite => errorOrSprite.voidFold(
+        interstitial.loadSpriteASync()._2.onComplete(errorOrTexture => errorOrTexture.voidFold(
           error => {
             Log.d.error($"Error while loading {interstitial}: {error}");
             backing.interstitialCanvas.gameObject.SetActive(false);

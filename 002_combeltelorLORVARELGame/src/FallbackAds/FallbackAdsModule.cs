@@ -21,8 +21,8 @@ namespace com.beltelor.LORVARELGame.FallbackAds {
     /// </summary>
     public static readonly PathStr resourcesRuntimeSubDir = PathStr.a(nameof(FallbackAdsModule));
     public static readonly PathStr resourcesRuntimeInterstitialSubDir = PathStr.a("FallbackInterstitials");
-    public static readonly PathStr resourcesEditorInterstitialSubDir = BuildPaths.GENERATED_RESOURCES_DIR / (string) resourcesRuntimeInterstitialSubDir;
-    public static readonly PathStr resourcesEditorSubDir = BuildPaths.GENERATED_RESOURCES_DIR / (string) PathStr.a($"{nameof(FallbackAdsModule)}.asset");
+    public static readonly PathStr resourcesEditorInterstitialSubDir = BuildPaths.GENERATED_RESOURCES_DIR / resourcesRuntimeInterstitialSubDir;
+    public static readonly PathStr resourcesEditorSubDir = BuildPaths.GENERATED_RESOURCES_DIR / $"{nameof(FallbackAdsModule)}.asset";
     [NotNull] public FallbackAdsController fallbackController;
     [NotNull] public FallbackInterstitialRuntime[] interstitials;
 
