@@ -22,7 +22,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static A clone<A>(
       this A prefab, Vector3? position = null, Quaternion? rotation = null, Transform parent = null, bool? active = null
     ) where A : UnityEngine.Object {
-      UnityEngine.Object a;
+      A a;
       if (position.HasValue || rotation.HasValue) {
         var t = (prefab as GameObject ?? (prefab as Component)?.gameObject)?.transform;
         var pos = position ?? (t ? t.position : Vector3.zero);
@@ -31,7 +31,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
       }
       else a = parent ? UnityEngine.Object.Instantiate(prefab, parent) : UnityEngine.Object.Instantiate(prefab);
       if (active.HasValue) (a as GameObject ?? (a as Component)?.gameObject)?.SetActive(active.Value);
-      return (A) a;
+      return a;
     }
 
     /// <summary>Sends the request; Left(error text) on a network or HTTP error, else Right(request).</summary>

@@ -9,7 +9,7 @@ namespace com.beltelor.LORVARELLib.Platform {
   public static partial class PlatformPackageManager {
     /// <summary>Asks Android's PackageManager; on other platforms no app counts as installed.</summary>
     public static IPlatformPackageManager packageManager =>
-      Application.platform == RuntimePlatform.Android ? (IPlatformPackageManager) new AndroidPackageManager() : new NoPackageManager();
+      Application.platform == RuntimePlatform.Android ? new AndroidPackageManager() : new NoPackageManager();
 
     sealed class AndroidPackageManager : IPlatformPackageManager {
       public bool hasAppInstalled(string bundleIdentifier) {

@@ -72,8 +72,7 @@ namespace com.beltelor.LORVARELLib.Reactive {
   public static partial class ObservableExts {
     public static ISubscription subscribe<A>(this IObservable<A> o, Act<A> f) {
       if (o is Observable<A> lib) return lib.subscribe(f);
-      var d = o.Subscribe(new ActObserver<A>(f));
-      return new Subscription(d.Dispose);
+      return new Subscription(o.Subscribe(new ActObserver<A>(f)).Dispose);
     }
 
     public static void push<A>(this IObserver<A> o, A a) => o.OnNext(a);

@@ -9,8 +9,7 @@ namespace com.beltelor.LORVARELLib.ResourceReference {
     /// <summary>Starts loading from Resources; the future gives Left when nothing of type A is at the path.</summary>
     public static Tpl<ResourceRequest, Future<Either<string, A>>> loadAsync<A>(PathStr path) where A : UnityEngine.Object {
       var request = Resources.LoadAsync<A>(path.unityPath);
-      var f = Future<Either<string, A>>.async(p => ASync.StartCoroutine(wait(path, request, p)));
-      return F.t(request, f);
+      return F.t(request, Future<Either<string, A>>.async(p => ASync.StartCoroutine(wait(path, request, p))));
     }
 
     static IEnumerator wait<A>(PathStr path, ResourceRequest request, Promise<Either<string, A>> p) where A : UnityEngine.Object {

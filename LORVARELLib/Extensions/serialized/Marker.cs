@@ -1,4 +1,4 @@
 namespace com.beltelor.LORVARELLib.Extensions.serialized {
-  // Imported by game files; holds no public members yet.
+  // Imported by game files; holds nothing they use.
   static class NamespaceMarker { }
 }
