@@ -1,5 +1,6 @@
 // Stand-in for Unity's built-in components and assets (camera, canvas, audio, 2D physics, rendering, particles).
 using System;
+using System.Linq;
 
 namespace UnityEngine {
   public partial class Camera : Behaviour {
@@ -17,6 +18,7 @@ namespace UnityEngine {
   public partial class AudioClip : Object { }
   public partial class AudioSource : Behaviour {
     public void PlayOneShot(AudioClip clip) { }
+    public void PlayOneShot(AudioClip clip, float volumeScale) => PlayOneShot(clip);
   }
 
   // No physics simulation: values are stored; forces change the velocity over one fixed step.
@@ -31,22 +33,32 @@ namespace UnityEngine {
     public void MoveRotation(float angle) => rotation = angle;
     public void AddForce(Vector2 force) => velocity += force * (Time.fixedDeltaTime / mass);
     public void AddForceAtPosition(Vector2 force, Vector2 position) => AddForce(force);
+    // Degrees/s over one fixed step; inertia is taken as the mass.
+    public void AddTorque(float torque) => angularVelocity += torque * Mathf.Rad2Deg * Time.fixedDeltaTime / mass;
+
+    // After the scripts' FixedUpdate: each active body moves and turns (rotation kept in [0, 360)).
+    internal static void simulate() {
+      foreach (var b in EngineHost.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<Rigidbody2D>().ToArray()) {
+        b.transform.position += (Vector3) (b.velocity * Time.fixedDeltaTime);
+        b.rotation = ((b.rotation + b.angularVelocity * Time.fixedDeltaTime) % 360 + 360) % 360;
+      }
+    }
   }
 
   public partial class Collider2D : Behaviour {
     public bool isTrigger { get; set; }
-    internal virtual Vector3 shape => Vector3.one;
+    internal virtual Vector3 unscaledSize => Vector3.one;
     public Bounds bounds {
-      get { var s = transform.localScale; var z = shape; return new Bounds(transform.position, new Vector3(z.x * s.x, z.y * s.y, 0)); }
+      get { var s = transform.localScale; var z = unscaledSize; return new Bounds(transform.position, new Vector3(z.x * s.x, z.y * s.y, 0)); }
     }
   }
   public partial class CircleCollider2D : Collider2D {
     public float radius { get; set; } = 0.5f;
-    internal override Vector3 shape => new Vector3(2 * radius, 2 * radius, 0);
+    internal override Vector3 unscaledSize => new Vector3(2 * radius, 2 * radius, 0);
   }
   public partial class BoxCollider2D : Collider2D {
     public Vector2 size { get; set; } = Vector2.one;
-    internal override Vector3 shape => size;
+    internal override Vector3 unscaledSize => size;
   }
 
   // Made by the host or tests and handed to EngineHost.collisionEnter2D.

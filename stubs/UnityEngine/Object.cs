@@ -51,6 +51,7 @@ namespace UnityEngine {
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+    public bool CompareTag(string tag) => gameObject.tag == tag;
 
     internal virtual void destroyComponent(bool wasActive) { gameObject.comps.Remove(this); destroyed = true; }
   }
@@ -119,6 +120,7 @@ namespace UnityEngine {
     // Every object gets a RectTransform, so UI casts of transform always hold.
     public Transform transform { get; }
     public int layer { get; set; }
+    public string tag { get; set; } = "Untagged";
     public bool activeSelf => _active;
     public bool activeInHierarchy => _active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
