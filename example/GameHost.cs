@@ -82,8 +82,9 @@ namespace Example {
       var texts = new[] { "Fetching configs", "Preparing", "Waiting for configs", "Reading configs", "Starting the game", "Tidying up" };
       var stageTexts = Array.CreateInstance(typeof(Loader).GetNestedType("InitStageText", FIELDS), texts.Length);
       for (var i = 0; i < texts.Length; i++) stageTexts.SetValue(make("InitStageText", ("stage", (InitStageName) i), ("text", texts[i])), i);
-      var t = make("Texts", ("stageTexts", stageTexts), ("startInitialization", "Starting"), ("loadingMainScene", "Loading"), ("loaded", "Ready"));
-      field(loader, "texts").SetValue(loader, t);
+      field(loader, "texts").SetValue(
+        loader, make("Texts", ("stageTexts", stageTexts), ("startInitialization", "Starting"), ("loadingMainScene", "Loading"), ("loaded", "Ready"))
+      );
     }
 
     static FieldInfo field(object o, string name) => o.GetType().GetField(name, FIELDS);

@@ -86,7 +86,7 @@ namespace Tests {
     public void opensAPuzzleCompletesItAndGoesToTheNext() {
       var host = menu(puzzle: 1);
       host.run("click Main/miniGames/puzzle");
-      Assert.Equal(new[] { true, false, true }, Enumerable.Range(0, 3).Select(i => locked($"puzzle/puzzle{i}/button")));
+      Assert.Equal(new[] { true, false, true }, Enumerable.Range(0, GameHost.PUZZLES).Select(i => locked($"puzzle/puzzle{i}/button")));
       host.run("click puzzle/puzzle1/button");
       Assert.Equal("Puzzle Solve", screen);
       Assert.Equal("picture1", EngineHost.find("puzzleSolve/puzzleSolveBinding/picture").GetComponent<RawImage>().texture.name);
